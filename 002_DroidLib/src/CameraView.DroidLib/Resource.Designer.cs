@@ -1,0 +1,4 @@
+namespace CameraView.DroidLib {
+    public class Resource : _Microsoft.Android.Resource.Designer.Resource {
+    }
+}

@@ -1,0 +1,130 @@
+using Android.App;
+using Android.Runtime;
+using Microsoft.Maui;
+using Microsoft.Maui.Hosting;
+using Microsoft.Maui.Controls.Hosting;
+using CalroVio;
+using CalroVio.NewPages;
+using Misalio;
+using Misalio.Core;
+using AK;
+using AK.Droid;
+using Renderers;
+using Utils;
+using Services;
+using Microsoft.Maui.Controls;
+using System;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace QuaveRex
+{
+	[Application]
+	public class MainApplication : MauiApplication
+	{
+		public MainApplication(nint handle, JniHandleOwnership ownership)
+			: base(handle, ownership)
+		{ }
+
+		protected override MauiApp CreateMauiApp()
+		{
+			// setting server
+			MisalioDevice.Init(MisalioDevice.PlatformId.MauiAndroid);
+
+			// setting widgets
+			Widgets.Maui.Controls.ViewFactoryServiceContainer.AddRegistration(
+				Widgets.Camera.Droid.CameraWidgetModule.Register
+			);
+
+			// setting image utils
+			ImageUtils.FromStream = ImageUtils_Android.FromStream;
+			ImageUtils.Assemblies.Add(typeof(QuaveRex.MisalioResourceAssemblyType).Assembly);
+
+			// setting maui services
+			var assetProfile = new AppEmbeddedResourceProfile();
+			var embeddedResourceService = new EmbeddedResourceService(
+				new[] { assetProfile }
+			);
+
+			var activityService = AndroidActivityService.Instance;
+
+			var analyticsService = new CompositeAnalyticsService(
+				new AppsFlyerAnalyticsService("APPSFLYER_DEV_KEY", activityService),
+				new FirebaseAnalyticsService(activityService)
+			);
+
+			var imageRepository = new ImageRepository(
+				new ImageFactoryWrapper(activityService),
+				new[] { typeof(QuaveRex.MisalioResourceAssemblyType).Assembly }
+			);
+
+			var services = new MisalioServicesContainer(
+				alertService : new AlertService(AndroidActivityService.Instance),
+				analyticsService : analyticsService,
+				appleSignInService : new EmptyAppleSignInService(),
+				misalioApiService : new Misalio.Misalio.Model.Requests.MisalioApiService(),
+				cameraPermissionService: new CameraPermissionService(AndroidActivityService.Instance),
+				copyPasteService : new CopyPasteService(AndroidActivityService.Instance),
+				cryptographyService : new CryptographyService(),
+				externalAppService : new ExternalAppService(AndroidActivityService.Instance),
+				facebookSdkService : new FacebookSdkService(AndroidActivityService.Instance, MisalioApi.Host != "misalio.example"),
+				googleHelperService : new GoogleHelperService(AndroidActivityService.Instance),
+				platformInfo : new PlatformInfo(AndroidActivityService.Instance),
+				screenOnService : new ScreenOnService(AndroidActivityService.Instance),
+				soundService : new SoundService(AndroidActivityService.Instance, embeddedResourceService),
+				storage : new Storage(),
+				systemActionsService : new SystemActionsService(AndroidActivityService.Instance),
+				vibrateService : new VibrateService(AndroidActivityService.Instance),
+				imageRepository: imageRepository
+			);
+
+			// main setup
+
+			return MauiApp.CreateBuilder(useDefaults : true)
+				.UseMauiApp<App>(s =>
+				{
+					return new App(
+						services : services,
+						// Method that waits for required values availability
+						waitForValues : async () =>
+						{
+							await AndroidActivityService.Instance.GetActivityAsync();
+							while (true)
+							{
+								services.PlatformInfo.Changed.Subscribe().Dispose();
+								if (services.PlatformInfo.ScreenWidth > 0 && services.PlatformInfo.ScreenHeight > 0)
+									break;
+								await Task.Delay(1);
+							}
+						}
+					);
+				})
+                .ConfigureMauiHandlers(
+					handlers => 
+					{
+						handlers.AddHandler<CustomView, CustomViewRenderer>();
+					}
+				)
+                .ConfigureMauiHandlers(
+					handlers => 
+					{
+						handlers.AddHandler<Image, DefaultImageRenderer>();
+					}
+				)
+                .ConfigureMauiHandlers(
+					handlers => 
+					{
+						handlers.AddHandler<Entry, DefaultEntryRenderer>();
+					}
+				)
+                .ConfigureMauiHandlers(
+					handlers => 
+					{
+						handlers.AddHandler<WebView, DefaultWebViewRenderer2>();
+					}
+				)
+                .ConfigureWidgetsHostHandlers() // platform-specific widgets
+			.Build();
+		}
+	}
+}

@@ -1,0 +1,4 @@
+namespace QuaveRex
+{
+	public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant { }
+}
