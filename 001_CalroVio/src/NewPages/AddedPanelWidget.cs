@@ -30,7 +30,7 @@ internal class AddedPanelWidget : OverflowWidget
 
         _image = new ImageWidget
         {
-            ImageAlignment = ImageAlignment.Fit,
+            ImageAlignment = ImageAlignment.OuterCenter,
             LayoutParams = new LayoutParams().WithSize(46, 63).WithLeft(17).WithTop(13)
         };
 

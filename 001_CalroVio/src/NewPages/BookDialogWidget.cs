@@ -35,7 +35,7 @@ internal class BookDialogWidget : OverflowWidget
 
         _image = new ImageWidget
         {
-            ImageAlignment = ImageAlignment.Fit,
+            ImageAlignment = ImageAlignment.OuterCenter,
             LayoutParams = new LayoutParams().WithWidth(70)
         };
 

@@ -17,7 +17,7 @@ class NoInternetWidget : OverflowWidget
         var image = new ImageWidget
         {
             Image = imageRepository.GetImage("no_internet.png"),
-            ImageAlignment = ImageAlignment.BottomCenter,
+            ImageAlignment = ImageAlignment.OuterBottom,
             LayoutParams = new LayoutParams().WithSize(150, 150).WithBottom(10),
         };
 
