@@ -22,9 +22,67 @@ namespace Android.Views
 
         public bool IsAttachedToWindow { get; private set; }
 
+        public int Left { get; private set; }
+
+        public int Top { get; private set; }
+
         public int Width { get; private set; }
 
         public int Height { get; private set; }
+
+        public ViewStates Visibility { get; set; }
+
+        public bool Clickable { get; set; }
+
+        public event EventHandler? Click;
+
+        /// <summary>A tap on the view: raises <see cref="Click"/> when the view is clickable.</summary>
+        public bool PerformClick()
+        {
+            if (!Clickable)
+                return false;
+            Click?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+
+        public bool IsFocused => _focused == this;
+
+        public event EventHandler<FocusChangeEventArgs>? FocusChange;
+
+        static View? _focused;
+
+        public bool RequestFocus()
+        {
+            if (_focused == this)
+                return true;
+            _focused?.ClearFocus();
+            _focused = this;
+            FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
+            return true;
+        }
+
+        public void ClearFocus()
+        {
+            if (_focused != this)
+                return;
+            _focused = null;
+            FocusChange?.Invoke(this, new FocusChangeEventArgs(false));
+        }
+
+        public class FocusChangeEventArgs(bool hasFocus) : EventArgs
+        {
+            public bool HasFocus { get; } = hasFocus;
+        }
+
+        /// <summary>Gives the view its bounds in its parent.</summary>
+        public void Layout(int l, int t, int r, int b)
+        {
+            var changed = l != Left || t != Top || r - l != Width || b - t != Height;
+            (Left, Top, Width, Height) = (l, t, r - l, b - t);
+            OnLayout(changed, l, t, r, b);
+        }
+
+        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
 
@@ -53,9 +111,48 @@ namespace Android.Views
         protected virtual void OnDetachedFromWindow() { }
     }
 
+    public enum ViewStates
+    {
+        Visible = 0,
+        Invisible = 4,
+        Gone = 8,
+    }
+
     public class ViewGroup : View
     {
+        readonly List<View> _children = new();
+
         public ViewGroup(Context context) : base(context) { }
+
+        public int ChildCount => _children.Count;
+
+        public View GetChildAt(int index) => _children[index];
+
+        public void AddView(View child)
+        {
+            _children.Add(child);
+            if (IsAttachedToWindow)
+                child.AttachToWindow();
+        }
+
+        public void RemoveAllViews()
+        {
+            foreach (var child in _children)
+                child.DetachFromWindow();
+            _children.Clear();
+        }
+
+        protected override void OnAttachedToWindow()
+        {
+            foreach (var child in _children.ToList())
+                child.AttachToWindow();
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            foreach (var child in _children.ToList())
+                child.DetachFromWindow();
+        }
 
         public class LayoutParams : Java.Lang.Object
         {
@@ -138,6 +235,67 @@ namespace Android.Views
 
 namespace Android.Widget
 {
+    public class TextView : Android.Views.View
+    {
+        string? _text;
+
+        public TextView(Context context) : base(context) { }
+
+        public string? Text
+        {
+            get => _text;
+            set
+            {
+                if (_text == value)
+                    return;
+                _text = value;
+                OnTextChanged();
+                TextChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public event EventHandler? TextChanged;
+
+        public string? Hint { get; set; }
+
+        protected virtual void OnTextChanged() { }
+
+        public Color TextColor { get; private set; }
+
+        public void SetTextColor(Color color) => TextColor = color;
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context)
+        {
+            Clickable = true;
+        }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { }
+
+        public int SelectionStart { get; private set; }
+
+        public int SelectionEnd { get; private set; }
+
+        public void SetSelection(int start, int stop) => (SelectionStart, SelectionEnd) = (start, stop);
+
+        /// <summary>The caret follows the text, as it does when typing.</summary>
+        protected override void OnTextChanged()
+        {
+            var end = Text?.Length ?? 0;
+            SetSelection(end, end);
+        }
+    }
+
+    public class ImageView : Android.Views.View
+    {
+        public ImageView(Context context) : base(context) { }
+    }
+
     public class FrameLayout : Android.Views.ViewGroup
     {
         public FrameLayout(Context context) : base(context) { }

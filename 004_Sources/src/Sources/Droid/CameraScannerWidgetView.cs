@@ -79,16 +79,16 @@ namespace Widgets.Camera.Droid {
         private void OnScanModeChanged(CameraScannerWidgetMode mode) {
             switch(mode) {
                 case CameraScannerWidgetMode.ANY:
-                    SetScanMode(CameraView.Droid.CameraScannerViewMode.ANY);
+                    SetScanMode(CameraView.Droid.CameraScannerViewMode.BarcodeAndText);
                     break;
                 case CameraScannerWidgetMode.TEXT:
-                    SetScanMode(CameraView.Droid.CameraScannerViewMode.TEXT);
+                    SetScanMode(CameraView.Droid.CameraScannerViewMode.TextOnly);
                     break;
                 case CameraScannerWidgetMode.BARCODE:
-                    SetScanMode(CameraView.Droid.CameraScannerViewMode.BARCODE);
+                    SetScanMode(CameraView.Droid.CameraScannerViewMode.BarcodeOnly);
                     break;
                 case CameraScannerWidgetMode.COLOR:
-                    SetScanMode(CameraView.Droid.CameraScannerViewMode.COLOR);
+                    SetScanMode(CameraView.Droid.CameraScannerViewMode.None);
                     break;
             }
         }

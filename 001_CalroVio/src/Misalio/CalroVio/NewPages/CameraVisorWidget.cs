@@ -25,7 +25,7 @@ class CameraVisorWidget : OverflowWidget
 
         _camera = new CameraScannerWidget
         {
-            ScanMode = CameraScannerWidgetMode.All,
+            ScanMode = CameraScannerWidgetMode.ANY,
             LayoutParams = new LayoutParams().WithTop(0).WithSize(platformInfo.ScreenWidth, platformInfo.ScreenHeight),
         };
         _camera.FrameValue.Add(OnBarcodeScanned);
