@@ -32,6 +32,8 @@ namespace Android.Content
         /// <summary>Permissions the user has not granted (set by the host).</summary>
         public static HashSet<string> DeniedPermissions { get; } = new();
 
+        public Res.Resources Resources { get; } = new();
+
         public Permission CheckSelfPermission(string permission)
         {
             return DeniedPermissions.Contains(permission) ? Permission.Denied : Permission.Granted;
