@@ -50,3 +50,49 @@ namespace Android.Graphics.Drawables
         public Color Color { get; }
     }
 }
+
+namespace Android.Graphics
+{
+    public class Rect : Java.Lang.Object
+    {
+    }
+
+    /// <summary>A decoded picture: its size and its pixels, four bytes (RGBA) each.</summary>
+    public class Bitmap : Java.Lang.Object
+    {
+        internal Bitmap(int width, int height, byte[] rgba)
+        {
+            Width = width;
+            Height = height;
+            Rgba = rgba;
+        }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        internal byte[] Rgba { get; }
+    }
+
+    /// <summary>Decodes PNG, JPEG, BMP and GIF pictures, handing on to StbImageSharp.</summary>
+    public static class BitmapFactory
+    {
+        public class Options : Java.Lang.Object
+        {
+            public bool InMutable { get; set; }
+        }
+
+        public static Bitmap? DecodeStream(Stream stream, Rect? outPadding, Options? options)
+        {
+            try
+            {
+                var image = StbImageSharp.ImageResult.FromStream(stream, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+                return new Bitmap(image.Width, image.Height, image.Data);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+}

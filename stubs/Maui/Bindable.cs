@@ -166,6 +166,7 @@ namespace Microsoft.Maui.Controls
         public IValueConverter? Converter { get; set; }
         public object? ConverterParameter { get; set; }
         public object? Source { get; set; }
+        public string? StringFormat { get; set; }
     }
 
     /// <summary>A binding to a property of the templated view whose control template holds the element.</summary>
@@ -251,6 +252,8 @@ namespace Microsoft.Maui.Controls
                 return;
             if (Converter != null)
                 value = Converter.Convert(value!, _property.ReturnType, Parameter!, CultureInfo.CurrentCulture);
+            if (Binding is Binding { StringFormat: { } format })
+                value = string.Format(CultureInfo.InvariantCulture, format, value);
             _target.SetValueCore(_property, value, fromBinding: true);
         }
 

@@ -20,6 +20,8 @@ namespace Microsoft.Maui.Controls
 
         public IList<View> Children { get; }
 
+        internal void OnItemsChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => BindableLayout.Fill(this);
+
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty)!; set => SetValue(PaddingProperty, value); }
     }
 
@@ -358,5 +360,52 @@ namespace Microsoft.Maui.Controls
     public sealed class SolidColorBrush(Color color) : Brush
     {
         public Color Color { get; } = color;
+    }
+}
+
+namespace Microsoft.Maui.Controls
+{
+    /// <summary>Makes the view of one item: the XAML inside a DataTemplate element.</summary>
+    public class DataTemplate
+    {
+        readonly Func<object> _loadTemplate;
+
+        public DataTemplate(Func<object> loadTemplate)
+        {
+            _loadTemplate = loadTemplate;
+        }
+
+        public object CreateContent() => _loadTemplate();
+    }
+
+    /// <summary>Fills a layout with a view for each item of its items source, made by its item template.</summary>
+    public static class BindableLayout
+    {
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.CreateAttached("ItemsSource", typeof(System.Collections.IEnumerable), typeof(BindableLayout),
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                var layout = (Layout)bindable;
+                if (oldValue is System.Collections.Specialized.INotifyCollectionChanged oldItems)
+                    oldItems.CollectionChanged -= layout.OnItemsChanged;
+                if (newValue is System.Collections.Specialized.INotifyCollectionChanged newItems)
+                    newItems.CollectionChanged += layout.OnItemsChanged;
+                Fill(layout);
+            });
+
+        public static readonly BindableProperty ItemTemplateProperty = BindableProperty.CreateAttached("ItemTemplate", typeof(DataTemplate), typeof(BindableLayout),
+            propertyChanged: (bindable, _, _) => Fill((Layout)bindable));
+
+        internal static void Fill(Layout layout)
+        {
+            layout.Children.Clear();
+            if (layout.GetValue(ItemTemplateProperty) is not DataTemplate template || layout.GetValue(ItemsSourceProperty) is not System.Collections.IEnumerable items)
+                return;
+            foreach (var item in items)
+            {
+                var view = (View)template.CreateContent();
+                view.BindingContext = item;
+                layout.Children.Add(view);
+            }
+        }
     }
 }

@@ -77,6 +77,8 @@ namespace Microsoft.Maui.Controls.Xaml
         object Create(XElement element)
         {
             var type = ResolveType(element.Name);
+            if (type == typeof(DataTemplate))
+                return new DataTemplate(() => Create(element.Elements().Single()));
             if (type.IsPrimitive || type == typeof(string))
                 return ValueConverter.To(element.Value.Trim(), type)!;
             var instance = Activator.CreateInstance(type, nonPublic: true)!;
@@ -223,7 +225,7 @@ namespace Microsoft.Maui.Controls.Xaml
                 case "Binding":
                     return new Binding((string?)(Get("Path") ?? positional.FirstOrDefault()) ?? ".",
                         ValueConverter.To(Get("Mode"), typeof(BindingMode)) is BindingMode mode ? mode : BindingMode.Default,
-                        (IValueConverter?)Get("Converter"), Get("ConverterParameter"), Get("Source"));
+                        (IValueConverter?)Get("Converter"), Get("ConverterParameter"), Get("Source")) { StringFormat = (string?)Get("StringFormat") };
                 case "TemplateBinding":
                     return new TemplateBinding((string)(Get("Path") ?? positional[0])!,
                         ValueConverter.To(Get("Mode"), typeof(BindingMode)) is BindingMode templateMode ? templateMode : BindingMode.Default,

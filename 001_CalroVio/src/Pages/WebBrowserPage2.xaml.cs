@@ -1,5 +1,6 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
 using Misalio.Views;
-using Microsoft.Maui.Dispatching;
 using Services;
 using System.Reactive.Disposables;
 using Utils;

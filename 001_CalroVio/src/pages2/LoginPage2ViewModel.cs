@@ -1,5 +1,4 @@
 using Misalio.Core.Services;
-using Misalio.Services;
 using Misalio.Model;
 using Services;
 using System;

@@ -17,7 +17,7 @@ namespace Misalio
             _bookInfoService = bookInfoService;
         }
 
-        public async void StartAsync()
+        public async Task StartAsync()
         {
             try
             {

@@ -62,7 +62,8 @@ namespace Misalio
             IStorage storage,
             ISystemActionsService systemActions,
             IVibrateService vibrate,
-            CalroVio.NewPages.ImageRepository imageRepository
+            CalroVio.NewPages.ImageRepository imageRepository,
+            IPushNotifications? pushNotifications = null
         )
         {
             Alert = alert;
@@ -77,6 +78,7 @@ namespace Misalio
             GoogleHelper = googleHelper;
 
             PlatformInfo = platformInfo;
+            PushNotifications = pushNotifications;
 
             ScreenOn = screenOn;
 

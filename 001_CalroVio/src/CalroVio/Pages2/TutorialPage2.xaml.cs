@@ -1,13 +1,6 @@
-using Misalio.Components;
-using Misalio.Main.View;
-using Misalio.Main.ViewModel;
-using MisalioViews;
 using Microsoft.Maui.Controls.PlatformConfiguration;
-using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
-using ScreenLib;
 using System;
 using Utils;
-using XmlTools;
 
 namespace Misalio.Pages2
 {
@@ -25,6 +18,36 @@ namespace Misalio.Pages2
             Skip1Action = tracker.MakeTracking("IntroSkipButtonPressed", close);
             Skip2Action = tracker.MakeTracking("IntroSkipButtonPressed", close);
             Close3Action = tracker.MakeTracking("IntroGetStartedButtonPressed", close);
+        }
+    }
+}
+
+namespace Misalio.Pages2
+{
+    public partial class TutorialPage2 : Misalio.Views.MisalioPage
+    {
+        readonly TrackerComponent _tracker;
+
+        public TutorialPage2(Services.IPlatformInfo platformInfo, TrackerComponent tracker) : base(platformInfo)
+        {
+            _tracker = tracker;
+            InitializeComponent();
+            next1.Command = new Microsoft.Maui.Controls.Command(() => Show(2));
+            next2.Command = new Microsoft.Maui.Controls.Command(() => Show(3));
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Show(1);
+        }
+
+        void Show(int slide)
+        {
+            slide1.IsVisible = slide == 1;
+            slide2.IsVisible = slide == 2;
+            slide3.IsVisible = slide == 3;
+            _tracker.TrackEvent("IntroPageShown", "page", slide);
         }
     }
 }

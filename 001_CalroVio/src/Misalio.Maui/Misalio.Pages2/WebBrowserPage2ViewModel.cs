@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
 using Utils;
-using Misalio.Core.Models.Miscellaneous;
-using CalroVio.UIElements;
 
 
 namespace Misalio.Pages2
@@ -100,7 +98,7 @@ namespace Misalio.Pages2
 			if(a==null) return;
 			if( _onNavigating!=null )
 				a.Cancel = _onNavigating.Invoke(a.Url);
-			QuadaRo.Trace(a.NavigationEvent, a.Source, a.Url);
+			AKUtils.Trace(a.NavigationEvent, a.Source, a.Url);
 			if( a.Url.StartsWith("mailto:") || a.Url.StartsWith("tel:") ) {
 				_externalAppService.OpenBrowser(a.Url);
 				a.Cancel = true;
@@ -111,7 +109,7 @@ namespace Misalio.Pages2
 			if(a==null) return;
 			if( _onNavigated!=null )
 				_onNavigated.Invoke(a.Url);
-			QuadaRo.Trace(a.NavigationEvent, a.Source, a.Url, a.Result);
+			AKUtils.Trace(a.NavigationEvent, a.Source, a.Url, a.Result);
 		}
 	}
 }

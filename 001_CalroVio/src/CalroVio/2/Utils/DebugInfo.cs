@@ -1,8 +1,5 @@
 using Misalio.Core.Interfaces;
-using Misalio.Core.Interfaces.Repositories;
 using Misalio.Core.Models;
-using Misalio.Core.Models.Miscellaneous;
-using CalroVio.UIElements;
 
 namespace Misalio.Pages2
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Layouts;
 using Misalio.Model;
 using Services;
 

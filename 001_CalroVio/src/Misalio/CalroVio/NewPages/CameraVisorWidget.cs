@@ -1,4 +1,4 @@
-using Misalio.Storyboards.MainStoryboardTemplate2;
+using static Misalio.Storyboards.MainStoryboardTemplate2;
 using Services;
 using Widgets.Camera;
 using Widgets.Core;

@@ -5,7 +5,7 @@ using Misalio.Core;
 using Misalio.Core.Models;
 using Misalio.Core.Services;
 using Misalio.Model;
-using Misalio.Storyboards.MainStoryboardTemplate2;
+using static Misalio.Storyboards.MainStoryboardTemplate2;
 using Services;
 using Utils;
 using Widgets.Camera;

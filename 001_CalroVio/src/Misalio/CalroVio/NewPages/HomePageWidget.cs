@@ -1,5 +1,6 @@
 using Misalio;
-using Misalio.Storyboards.MainStoryboardTemplate2;
+using Services;
+using static Misalio.Storyboards.MainStoryboardTemplate2;
 using System;
 using System.Threading;
 using Utils;

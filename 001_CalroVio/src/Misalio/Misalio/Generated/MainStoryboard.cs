@@ -4,10 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
-using Misalio_Core;
-using Misalio_Core.Services;
-using MisalioServices;
-using Misalio.Common;
 
 namespace Misalio.Storyboards
 {
@@ -118,11 +114,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(LoginStateRunner, new ());
+                    Continue(LoginStateRunner, new LoginState());
                 },
                 (it1) =>
                 {
-                    Continue(IsUserCompletedStateRunner, new (), it1);
+                    Continue(IsUserCompletedStateRunner, new IsUserCompletedState(), it1);
                 });
         }
 
@@ -181,11 +177,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(Login2StateRunner, new ());
+                    Continue(Login2StateRunner, new LoginState());
                 },
                 (it1) =>
                 {
-                    Continue(IsUserCompleted2StateRunner, new (), it1);
+                    Continue(IsUserCompleted2StateRunner, new IsUserCompletedState(), it1);
                 });
         }
 
@@ -196,7 +192,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(WebTransactionsHistoryStateRunner, new ());
+                    Continue(WebTransactionsHistoryStateRunner, new WebTransactionsHistoryState());
                 });
         }
 
@@ -234,19 +230,19 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CartTabStateRunner, new ());
+                    Continue(CartTabStateRunner, new CartTabState());
                 },
                 () =>
                 {
-                    Continue(HomePageStateRunner, new ());
+                    Continue(HomePageStateRunner, new HomePageState());
                 },
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 },
                 () =>
                 {
-                    Continue(SearchTabStateRunner, new ());
+                    Continue(SearchTabStateRunner, new SearchTabState());
                 });
         }
 
@@ -338,23 +334,23 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CameraTabStateRunner, new ());
+                    Continue(CameraTabStateRunner, new CameraTabState());
                 },
                 () =>
                 {
-                    Continue(IsLoggedInStateRunner, new ());
+                    Continue(IsLoggedInStateRunner, new IsLoggedInState());
                 },
                 () =>
                 {
-                    Continue(ConditionInfoStateRunner, new ());
+                    Continue(ConditionInfoStateRunner, new ConditionInfoState());
                 },
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 },
                 () =>
                 {
-                    Continue(SearchTabStateRunner, new ());
+                    Continue(SearchTabStateRunner, new SearchTabState());
                 });
         }
 
@@ -464,23 +460,23 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CheckoutStep2StateRunner, new ());
+                    Continue(CheckoutStep2StateRunner, new CheckoutStep2State());
                 },
                 () =>
                 {
-                    Continue(WebChangePaypalStateRunner, new ());
+                    Continue(WebChangePaypalStateRunner, new WebChangePaypalState());
                 },
                 (it1) =>
                 {
-                    Continue(OrderDetailsStateRunner, new (), it1);
+                    Continue(OrderDetailsStateRunner, new OrderDetailsState(), it1);
                 },
                 (it1) =>
                 {
-                    Continue(WebCheckoutTermsStateRunner, new (), it1);
+                    Continue(WebCheckoutTermsStateRunner, new WebCheckoutTermsState(), it1);
                 },
                 (it1) =>
                 {
-                    Continue(SaveThankYouParamsStateRunner, new (), it1);
+                    Continue(SaveThankYouParamsStateRunner, new SaveThankYouParamsState(), it1);
                 });
         }
 
@@ -491,23 +487,23 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CheckoutStep2StateRunner, new ());
+                    Continue(CheckoutStep2StateRunner, new CheckoutStep2State());
                 },
                 () =>
                 {
-                    Continue(WebChangePaypalStateRunner, new ());
+                    Continue(WebChangePaypalStateRunner, new WebChangePaypalState());
                 },
                 (it1) =>
                 {
-                    Continue(OrderDetailsStateRunner, new (), it1);
+                    Continue(OrderDetailsStateRunner, new OrderDetailsState(), it1);
                 },
                 (it1) =>
                 {
-                    Continue(WebCheckoutTermsStateRunner, new (), it1);
+                    Continue(WebCheckoutTermsStateRunner, new WebCheckoutTermsState(), it1);
                 },
                 (it1) =>
                 {
-                    Continue(SaveThankYouParamsStateRunner, new (), it1);
+                    Continue(SaveThankYouParamsStateRunner, new SaveThankYouParamsState(), it1);
                 });
         }
 
@@ -626,11 +622,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CartTabStateRunner, new ());
+                    Continue(CartTabStateRunner, new CartTabState());
                 },
                 () =>
                 {
-                    Continue(CheckoutStep2StateRunner, new ());
+                    Continue(CheckoutStep2StateRunner, new CheckoutStep2State());
                 });
         }
 
@@ -686,11 +682,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CheckoutStep1StateRunner, new ());
+                    Continue(CheckoutStep1StateRunner, new CheckoutStep1State());
                 },
                 () =>
                 {
-                    Continue(CheckoutStateRunner, new ());
+                    Continue(CheckoutStateRunner, new CheckoutState());
                 });
         }
 
@@ -746,7 +742,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 
@@ -784,7 +780,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CartTabStateRunner, new ());
+                    Continue(CartTabStateRunner, new CartTabState());
                 });
         }
 
@@ -822,11 +818,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(LoginStateRunner, new ());
+                    Continue(LoginStateRunner, new LoginState());
                 },
                 (it1, it2) =>
                 {
-                    Continue(IsUserCompletedStateRunner, new (), it1, it2);
+                    Continue(IsUserCompletedStateRunner, new IsUserCompletedState(), it1, it2);
                 });
         }
 
@@ -887,11 +883,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(Login2StateRunner, new ());
+                    Continue(Login2StateRunner, new LoginState());
                 },
                 (it1, it2) =>
                 {
-                    Continue(IsUserCompleted2StateRunner, new (), it1, it2);
+                    Continue(IsUserCompleted2StateRunner, new IsUserCompletedState(), it1, it2);
                 });
         }
 
@@ -902,7 +898,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CameraTabStateRunner, new ());
+                    Continue(CameraTabStateRunner, new CameraTabState());
                 });
         }
 
@@ -913,11 +909,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(LoginStateRunner, new ());
+                    Continue(LoginStateRunner, new LoginState());
                 },
                 (it1, it2) =>
                 {
-                    Continue(IsUserCompletedStateRunner, new (), it1, it2);
+                    Continue(IsUserCompletedStateRunner, new IsUserCompletedState(), it1, it2);
                 });
         }
 
@@ -978,11 +974,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(Login2StateRunner, new ());
+                    Continue(Login2StateRunner, new LoginState());
                 },
                 (it1, it2) =>
                 {
-                    Continue(IsUserCompleted2StateRunner, new (), it1, it2);
+                    Continue(IsUserCompleted2StateRunner, new IsUserCompletedState(), it1, it2);
                 });
         }
 
@@ -993,15 +989,15 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CartTabStateRunner, new ());
+                    Continue(CartTabStateRunner, new CartTabState());
                 },
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 },
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 
@@ -1075,11 +1071,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CameraTabStateRunner, new ());
+                    Continue(CameraTabStateRunner, new CameraTabState());
                 },
                 () =>
                 {
-                    Continue(FirstTutorialStateRunner, new ());
+                    Continue(FirstTutorialStateRunner, new TutorialState());
                 });
         }
 
@@ -1135,11 +1131,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(LoginStateRunner, new ());
+                    Continue(LoginStateRunner, new LoginState());
                 },
                 (it1) =>
                 {
-                    Continue(IsUserCompletedStateRunner, new (), it1);
+                    Continue(IsUserCompletedStateRunner, new IsUserCompletedState(), it1);
                 });
         }
 
@@ -1198,11 +1194,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(LoginStateRunner, new ());
+                    Continue(LoginStateRunner, new LoginState());
                 },
                 (it1) =>
                 {
-                    Continue(SaveCheckoutParamsStateRunner, new (), it1);
+                    Continue(SaveCheckoutParamsStateRunner, new SaveCheckoutParamsState(), it1);
                 });
         }
 
@@ -1213,11 +1209,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(LoginStateRunner, new ());
+                    Continue(LoginStateRunner, new LoginState());
                 },
                 (it1) =>
                 {
-                    Continue(SaveCheckoutParamsStateRunner, new (), it1);
+                    Continue(SaveCheckoutParamsStateRunner, new SaveCheckoutParamsState(), it1);
                 });
         }
 
@@ -1228,11 +1224,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(LoginStateRunner, new ());
+                    Continue(LoginStateRunner, new LoginState());
                 },
                 (it1) =>
                 {
-                    Continue(SaveCheckoutParamsStateRunner, new (), it1);
+                    Continue(SaveCheckoutParamsStateRunner, new SaveCheckoutParamsState(), it1);
                 });
         }
 
@@ -1243,11 +1239,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 },
                 (it1) =>
                 {
-                    Continue(SaveCheckoutParams2StateRunner, new (), it1);
+                    Continue(SaveCheckoutParams2StateRunner, new SaveCheckoutParamsState(), it1);
                 });
         }
 
@@ -1258,11 +1254,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 },
                 (it1) =>
                 {
-                    Continue(SaveCheckoutParams2StateRunner, new (), it1);
+                    Continue(SaveCheckoutParams2StateRunner, new SaveCheckoutParamsState(), it1);
                 });
         }
 
@@ -1273,11 +1269,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 },
                 (it1) =>
                 {
-                    Continue(SaveCheckoutParams2StateRunner, new (), it1);
+                    Continue(SaveCheckoutParams2StateRunner, new SaveCheckoutParamsState(), it1);
                 });
         }
 
@@ -1336,27 +1332,27 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(AppleSignInStateRunner, new ());
+                    Continue(AppleSignInStateRunner, new AppleSignInState());
                 },
                 () =>
                 {
-                    Continue(CartTabStateRunner, new ());
+                    Continue(CartTabStateRunner, new CartTabState());
                 },
                 () =>
                 {
-                    Continue(FacebookSignInStateRunner, new ());
+                    Continue(FacebookSignInStateRunner, new FacebookSignInState());
                 },
                 () =>
                 {
-                    Continue(GoogleSignInStateRunner, new ());
+                    Continue(GoogleSignInStateRunner, new GoogleSignInState());
                 },
                 (it1) =>
                 {
-                    Continue(IsUserCompletedStateRunner, new (), it1);
+                    Continue(IsUserCompletedStateRunner, new IsUserCompletedState(), it1);
                 },
                 () =>
                 {
-                    Continue(RegistrationStateRunner, new ());
+                    Continue(RegistrationStateRunner, new RegistrationState());
                 });
         }
 
@@ -1367,27 +1363,27 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(AppleSignIn2StateRunner, new ());
+                    Continue(AppleSignIn2StateRunner, new AppleSignInState());
                 },
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 },
                 () =>
                 {
-                    Continue(FacebookSignIn2StateRunner, new ());
+                    Continue(FacebookSignIn2StateRunner, new FacebookSignInState());
                 },
                 () =>
                 {
-                    Continue(GoogleSignIn2StateRunner, new ());
+                    Continue(GoogleSignIn2StateRunner, new GoogleSignInState());
                 },
                 (it1) =>
                 {
-                    Continue(IsUserCompleted2StateRunner, new (), it1);
+                    Continue(IsUserCompleted2StateRunner, new IsUserCompletedState(), it1);
                 },
                 () =>
                 {
-                    Continue(Registration2StateRunner, new ());
+                    Continue(Registration2StateRunner, new RegistrationState());
                 });
         }
 
@@ -1518,7 +1514,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(SearchTabStateRunner, new ());
+                    Continue(SearchTabStateRunner, new SearchTabState());
                 });
         }
 
@@ -1529,15 +1525,15 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(SearchTabStateRunner, new ());
+                    Continue(SearchTabStateRunner, new SearchTabState());
                 },
                 () =>
                 {
-                    Continue(WebContactsStateRunner, new ());
+                    Continue(WebContactsStateRunner, new WebContactsState());
                 },
                 () =>
                 {
-                    Continue(NotificationOpenStoreForReviewStateRunner, new ());
+                    Continue(NotificationOpenStoreForReviewStateRunner, new OpenStoreForReviewState());
                 });
         }
 
@@ -1611,7 +1607,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(WebTransactionsHistoryStateRunner, new ());
+                    Continue(WebTransactionsHistoryStateRunner, new WebTransactionsHistoryState());
                 });
         }
 
@@ -1649,7 +1645,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 (it1) =>
                 {
-                    Continue(CheckoutStateRunner, new (), it1);
+                    Continue(CheckoutStateRunner, new CheckoutState(), it1);
                 });
         }
 
@@ -1690,15 +1686,15 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(IsFirstStartStateRunner, new ());
+                    Continue(IsFirstStartStateRunner, new IsFirstStartState());
                 },
                 (it1) =>
                 {
-                    Continue(SearchTabStateRunner, new (), it1);
+                    Continue(SearchTabStateRunner, new SearchTabState(), it1);
                 },
                 (it1) =>
                 {
-                    Continue(NotificationReviewPageStateRunner, new (), it1);
+                    Continue(NotificationReviewPageStateRunner, new NotificationReviewPageState(), it1);
                 });
         }
 
@@ -1778,39 +1774,39 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CameraTabStateRunner, new ());
+                    Continue(CameraTabStateRunner, new CameraTabState());
                 },
                 () =>
                 {
-                    Continue(CartTabStateRunner, new ());
+                    Continue(CartTabStateRunner, new CartTabState());
                 },
                 () =>
                 {
-                    Continue(WebContactsStateRunner, new ());
+                    Continue(WebContactsStateRunner, new WebContactsState());
                 },
                 () =>
                 {
-                    Continue(WebTransactionsHistoryStateRunner, new ());
+                    Continue(WebTransactionsHistoryStateRunner, new WebTransactionsHistoryState());
                 },
                 () =>
                 {
-                    Continue(Login2StateRunner, new ());
+                    Continue(Login2StateRunner, new LoginState());
                 },
                 () =>
                 {
-                    Continue(SearchTabStateRunner, new ());
+                    Continue(SearchTabStateRunner, new SearchTabState());
                 },
                 () =>
                 {
-                    Continue(WebTermsStateRunner, new ());
+                    Continue(WebTermsStateRunner, new WebTermsState());
                 },
                 () =>
                 {
-                    Continue(TutorialStateRunner, new ());
+                    Continue(TutorialStateRunner, new TutorialState());
                 },
                 () =>
                 {
-                    Continue(WebUserGuideStateRunner, new ());
+                    Continue(WebUserGuideStateRunner, new WebUserGuideState());
                 });
         }
 
@@ -1992,11 +1988,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(LoginStateRunner, new ());
+                    Continue(LoginStateRunner, new LoginState());
                 },
                 (it1) =>
                 {
-                    Continue(IsUserCompletedStateRunner, new (), it1);
+                    Continue(IsUserCompletedStateRunner, new IsUserCompletedState(), it1);
                 });
         }
 
@@ -2007,11 +2003,11 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(Login2StateRunner, new ());
+                    Continue(Login2StateRunner, new LoginState());
                 },
                 (it1) =>
                 {
-                    Continue(IsUserCompleted2StateRunner, new (), it1);
+                    Continue(IsUserCompleted2StateRunner, new IsUserCompletedState(), it1);
                 });
         }
 
@@ -2070,7 +2066,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CheckoutStep1StateRunner, new ());
+                    Continue(CheckoutStep1StateRunner, new CheckoutStep1State());
                 });
         }
 
@@ -2081,7 +2077,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 
@@ -2119,7 +2115,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ThankYouStateRunner, new ());
+                    Continue(ThankYouStateRunner, new ThankYouState());
                 });
         }
 
@@ -2157,19 +2153,19 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CameraTabStateRunner, new ());
+                    Continue(CameraTabStateRunner, new CameraTabState());
                 },
                 () =>
                 {
-                    Continue(CartTabStateRunner, new ());
+                    Continue(CartTabStateRunner, new CartTabState());
                 },
                 () =>
                 {
-                    Continue(HomePageStateRunner, new ());
+                    Continue(HomePageStateRunner, new HomePageState());
                 },
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 
@@ -2180,19 +2176,19 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CameraTabStateRunner, new ());
+                    Continue(CameraTabStateRunner, new CameraTabState());
                 },
                 () =>
                 {
-                    Continue(CartTabStateRunner, new ());
+                    Continue(CartTabStateRunner, new CartTabState());
                 },
                 () =>
                 {
-                    Continue(HomePageStateRunner, new ());
+                    Continue(HomePageStateRunner, new HomePageState());
                 },
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 
@@ -2284,7 +2280,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ClearThankYouParamsStateRunner, new ());
+                    Continue(ClearThankYouParamsStateRunner, new ClearThankYouParamsState());
                 });
         }
 
@@ -2322,7 +2318,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 
@@ -2360,7 +2356,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(CheckoutStateRunner, new ());
+                    Continue(CheckoutStateRunner, new CheckoutState());
                 });
         }
 
@@ -2398,7 +2394,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 (it1) =>
                 {
-                    Continue(CheckoutStateRunner, new (), it1);
+                    Continue(CheckoutStateRunner, new CheckoutState(), it1);
                 });
         }
 
@@ -2439,7 +2435,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 
@@ -2477,7 +2473,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 
@@ -2515,15 +2511,15 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 },
                 () =>
                 {
-                    Continue(BadReviewWebContactsStateRunner, new ());
+                    Continue(BadReviewWebContactsStateRunner, new BadReviewWebContactsState());
                 },
                 () =>
                 {
-                    Continue(OpenStoreForReviewStateRunner, new ());
+                    Continue(OpenStoreForReviewStateRunner, new OpenStoreForReviewState());
                 });
         }
 
@@ -2597,7 +2593,7 @@ namespace Misalio.Storyboards
             (await state.GetResult(token)).Match(
                 () =>
                 {
-                    Continue(ProfileTabStateRunner, new ());
+                    Continue(ProfileTabStateRunner, new ProfileTabState());
                 });
         }
 

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Utils;
-using AK.Utils;
 using Microsoft.Maui.Controls;
 using Widgets.Maui.Controls;
 using Services;
@@ -16,14 +15,10 @@ using Misalio.Model;
 using Misalio.Core;
 using Misalio.Core.Services;
 using CalroVio.NewPages;
-using CalroVio.NewPages.Navigation;
-using CalroVio.Pages;
-using static CalroVio.Navigation.Navigation;
 
 namespace Misalio.Storyboards
 {
     using static AKUtils;
-    using static CalroVio.Pages.ActivicyControl;
 
     internal class MainStoryboard2 : MainStoryboardTemplate2
     {
@@ -188,8 +183,8 @@ namespace Misalio.Storyboards
                     openCamera: state.CompleteWithOpenCamera,
                     openCart: state.CompleteWithOpenCart,
                     openHistory: state.CompleteWithOpenHistory,
-                    openContacts: state.CompleteWithOpenContacts,
-                    openUserGuide: state.CompleteWithOpenUserGuide,
+                    openContactUs: state.CompleteWithOpenContacts,
+                    openFaq: state.CompleteWithOpenUserGuide,
                     openTerms: state.CompleteWithOpenTerms
                 ),
                 () => new MyAccountPage(_platformInfo)
@@ -714,14 +709,14 @@ namespace Misalio.Storyboards
         protected override void CheckoutStep1(MainStoryboardTemplate2.CheckoutStep1State state)
         {
             View(
-                new CheckoutStep1ViewModel(
+                new CompleteUserPage2ViewModel(
                     _alertService,
-                    _eventTracker,
-                    _checkoutParams,
+                    _cfg,
                     state.CompleteWithBack,
-                    state.CompleteWithNext
+                    _ => state.CompleteWithNext(),
+                    _checkoutParams.Session, _checkoutParams.Payload.data.firstName, _checkoutParams.Payload.data.lastName, _checkoutParams.Payload.data.email, _checkoutParams.Payload.data.address1, _checkoutParams.Payload.data.address2, _checkoutParams.Payload.data.city, _checkoutParams.Payload.data.state, _checkoutParams.Payload.data.zip, _checkoutParams.Payload.data.phone
                     ),
-                () => new CheckoutStep1Page(_platformInfo)
+                () => new CompleteUserPage2(_platformInfo)
                 );
         }
 

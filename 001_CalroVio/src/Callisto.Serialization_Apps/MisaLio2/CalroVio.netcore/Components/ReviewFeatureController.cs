@@ -1,7 +1,4 @@
 using System;
-using AKJson.Common;
-using Applibrary.AppTheme;
-using Core.Tracker;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
