@@ -15,11 +15,28 @@ namespace Android.App
 
     public class Application : Android.Content.Context
     {
+        public Application()
+        {
+            Context = this;
+        }
+
+        public static Android.Content.Context Context { get; private set; } = null!;
+
         public virtual void OnCreate() { }
     }
 
     public class Activity : Android.Content.Context
     {
+        public Android.Views.Window Window { get; } = new();
+
+        /// <summary>Whether the activity was asked to finish (the app quits).</summary>
+        public bool IsFinishing { get; private set; }
+
+        public void FinishAffinity() => IsFinishing = true;
+
+        /// <summary>Asks the user for the permissions; the host grants or denies them in Context.DeniedPermissions.</summary>
+        public void RequestPermissions(string[] permissions, int requestCode) { }
+
         protected virtual void OnCreate(Android.OS.Bundle? savedInstanceState) { }
 
         /// <summary>Android starts the activity.</summary>
@@ -51,5 +68,45 @@ namespace Android.Content.Res
     public sealed class Resources : Java.Lang.Object
     {
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new();
+    }
+}
+
+namespace Android.OS
+{
+    public class Vibrator : Java.Lang.Object
+    {
+        public void Vibrate(long milliseconds) => Android.Util.Log.Info("Vibrator", $"{milliseconds} ms");
+    }
+}
+
+namespace Android.Util
+{
+    /// <summary>The device log (logcat): lines go to the host's error output.</summary>
+    public static class Log
+    {
+        public static int Info(string tag, string message)
+        {
+            Console.Error.WriteLine($"I/{tag}: {message}");
+            return 0;
+        }
+    }
+}
+
+namespace Android.Media
+{
+    /// <summary>Plays a sound file: a device stand-in, it checks the file and logs it.</summary>
+    public class MediaPlayer : Java.Lang.Object
+    {
+        string? _path;
+
+        public void SetDataSource(string path) => _path = path;
+
+        public void Prepare()
+        {
+            if (!File.Exists(_path))
+                throw new FileNotFoundException(_path);
+        }
+
+        public void Start() => Android.Util.Log.Info("MediaPlayer", $"playing {Path.GetFileName(_path)}");
     }
 }

@@ -96,3 +96,26 @@ namespace Android.Graphics
         }
     }
 }
+
+namespace Android.Graphics
+{
+    public class Typeface : Java.Lang.Object
+    {
+        public static Typeface Default { get; } = new();
+
+        public static Typeface CreateFromFile(string path) =>
+            File.Exists(path) ? new Typeface() : throw new FileNotFoundException(path);
+    }
+
+    /// <summary>Measures text as a renderer stand-in: each character about half the text size wide.</summary>
+    public class Paint : Java.Lang.Object
+    {
+        public float TextSize { get; set; } = 12;
+
+        public float FontSpacing => TextSize * 1.17f;
+
+        public Typeface? SetTypeface(Typeface? typeface) => typeface;
+
+        public float MeasureText(string text) => text.Length * TextSize * 0.55f;
+    }
+}

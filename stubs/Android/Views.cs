@@ -212,6 +212,21 @@ namespace Android.Views
         }
     }
 
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        KeepScreenOn = 0x80,
+    }
+
+    public class Window : Java.Lang.Object
+    {
+        public WindowManagerFlags Flags { get; private set; }
+
+        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+
+        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
+    }
+
     public enum SurfaceOrientation
     {
         Rotation0 = 0,
@@ -304,5 +319,35 @@ namespace Android.Widget
         {
             public LayoutParams(int width, int height) : base(width, height) { }
         }
+    }
+}
+
+namespace Android.Webkit
+{
+    public interface IValueCallback : IJavaObject
+    {
+    }
+
+    /// <summary>The web views' cookie store. The web view stand-in loads nothing, so it holds no cookies.</summary>
+    public sealed class CookieManager : Java.Lang.Object
+    {
+        public static CookieManager Instance { get; } = new();
+
+        public void Flush() { }
+
+        public void RemoveAllCookies(IValueCallback? callback) { }
+    }
+
+    public class WebSettings : Java.Lang.Object
+    {
+        public string UserAgentString { get; set; } = "Mozilla/5.0 (Linux; Android 14) AppleWebKit/537.36 (KHTML, like Gecko) Mobile Safari/537.36";
+    }
+
+    /// <summary>A renderer stand-in: it loads and draws nothing.</summary>
+    public class WebView : Android.Views.View
+    {
+        public WebView(Context context) : base(context) { }
+
+        public WebSettings Settings { get; } = new();
     }
 }

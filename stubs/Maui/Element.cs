@@ -29,6 +29,7 @@ namespace Microsoft.Maui.Controls
                 _parent = value;
                 SetInheritedBindingContext(value?.BindingContext);
                 RefreshTemplateBindings();
+                OnParentSet();
             }
         }
 
@@ -53,6 +54,8 @@ namespace Microsoft.Maui.Controls
             foreach (var child in _children)
                 child.RefreshTemplateBindings();
         }
+
+        private protected virtual void OnParentSet() { }
 
         internal void AddLogicalChild(Element child)
         {
@@ -102,14 +105,14 @@ namespace Microsoft.Maui.Controls
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement));
 
         ResourceDictionary? _resources;
+        bool _styled;
 
-        public VisualElement()
+        /// <summary>Once in the tree, the element takes the implicit style of its type, under its own values.</summary>
+        private protected override void OnParentSet()
         {
-            ApplyImplicitStyle();
-        }
-
-        void ApplyImplicitStyle()
-        {
+            if (_styled || Parent == null)
+                return;
+            _styled = true;
             if (Application.Current?.Resources.TryGetValue(GetType().FullName!, out var style) == true)
                 ((Style)style!).Apply(this);
         }

@@ -103,13 +103,13 @@ namespace Microsoft.Maui
 
     public class MauiAppCompatActivity : Android.App.Activity
     {
-        public Window? Window { get; private set; }
+        public Window? MauiWindow { get; private set; }
 
         protected override void OnCreate(Bundle? savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             var app = MauiApplication.Current!;
-            Window = app.Application!.OpenWindow(new ActivationState(new MauiContext(this, app.Services!.Handlers)));
+            MauiWindow = app.Application!.OpenWindow(new ActivationState(new MauiContext(this, app.Services!.Handlers)));
         }
     }
 }

@@ -49,6 +49,13 @@ namespace Microsoft.Maui.Controls
         public Task<bool> DisplayAlert(string title, string message, string accept, string cancel) => Alert.Show(title, message, accept, cancel);
 
         public Task DisplayAlert(string title, string message, string cancel) => Alert.Show(title, message, null, cancel);
+
+        /// <summary>An alert with an input: the text typed when accepted, null when cancelled.</summary>
+        public async Task<string?> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel")
+        {
+            var alert = Alert.Create(title, message, accept, cancel, hasInput: true);
+            return await alert.Answered ? alert.Text : null;
+        }
     }
 
     public interface INavigation
@@ -73,22 +80,32 @@ namespace Microsoft.Maui.Controls
         public string Message { get; }
         public string? Accept { get; }
         public string Cancel { get; }
+        public bool HasInput { get; }
 
-        Alert(string title, string message, string? accept, string cancel)
+        /// <summary>What the user typed into the alert's input.</summary>
+        public string? Text { get; set; }
+
+        Alert(string title, string message, string? accept, string cancel, bool hasInput)
         {
             Title = title;
             Message = message;
             Accept = accept;
             Cancel = cancel;
+            HasInput = hasInput;
         }
 
-        internal static Task<bool> Show(string title, string message, string? accept, string cancel)
+        internal Task<bool> Answered => _answer.Task;
+
+        internal static Alert Create(string title, string message, string? accept, string cancel, bool hasInput)
         {
-            var alert = new Alert(title, message, accept, cancel);
+            var alert = new Alert(title, message, accept, cancel, hasInput);
             lock (Shown)
                 Shown.Add(alert);
-            return alert._answer.Task;
+            return alert;
         }
+
+        internal static Task<bool> Show(string title, string message, string? accept, string cancel) =>
+            Create(title, message, accept, cancel, hasInput: false).Answered;
 
         /// <summary>The user taps a button: true for the accept button.</summary>
         public void Answer(bool accept)

@@ -58,7 +58,8 @@ namespace Microsoft.Maui.Controls
         internal void Apply(BindableObject target)
         {
             foreach (var setter in Setters)
-                target.SetValue(setter.Property!, setter.Value);
+                if (!target.IsSet(setter.Property!))
+                    target.SetValue(setter.Property!, setter.Value);
         }
     }
 }

@@ -111,6 +111,8 @@ namespace Microsoft.Maui.Controls.Xaml
                     continue;
                 }
                 var property = child.Name.LocalName[(dot + 1)..];
+                if (!ResolveType(child.Name.Namespace + child.Name.LocalName[..dot]).IsInstanceOfType(target))
+                    property = child.Name.LocalName;
                 var current = target.GetType().GetProperty(property)?.GetValue(target);
                 foreach (var item in child.Elements())
                 {

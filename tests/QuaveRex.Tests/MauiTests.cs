@@ -58,7 +58,7 @@ public class MauiTests
         Assert.Same(widget, root.Content);
         Assert.Equal(new Vector2(360, 640), widget.SizeValue.Value);
 
-        activity.Window!.Page = new ContentPage();
+        activity.MauiWindow!.Page = new ContentPage();
         Assert.Null(root.Content);
         Assert.Null(control.Handler);
     }

@@ -1,24 +1,11 @@
-using CalroVio.Pages;
-using Misalio.SoftKeyBoardHelper;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 using Misalio.Views;
-using MisalioServices;
-using Stateless;
 
 namespace QuaveRex;
 
 public partial class App : Application
 {
-	public App()
-	{
-        InitializeComponent();
-        
-        DataManager.MirrorSystem = false;
-
-        StaticApplication.MyApp = this;
-
-        MainPage = NavigationFactory.GetNavigation(NavigationCases.MainPage);
-	}
-
 	private void InitializeComponent()
 	{
 		var resources = new ResourceDictionary();

@@ -12,12 +12,6 @@ public partial class App : Application
 {
     #region startup
 
-    public App()
-    {
-        InitializeComponent();
-
-        Device.additionalUserAgent = "QuaveRex/2.0";
-    }
     protected override Window CreateWindow(IActivationState? activationState)
     {
         var window = base.CreateWindow(activationState);

@@ -1,13 +1,16 @@
+using Microsoft.Maui.Controls;
 using Misalio;
 using Misalio.Storyboards;
 
 namespace QuaveRex;
 public partial class App : Application
 {
-	public App( MisalioServicesContainer misalioServices, Func<Task>? initAsync = null )
+	public App( MisalioServicesContainer services, Func<Task>? waitForValues = null )
 	{
 		InitializeComponent();
 
-		MainStoryboardRunner.Run( misalioServices, p => MainPage = p, initAsync );
+		Device.additionalUserAgent = "QuaveRex/2.0";
+
+		MainStoryboardRunner.Run( services, p => MainPage = p, waitForValues );
 	}
 }

@@ -9,6 +9,14 @@ namespace QuaveRex;
 
 public partial class App
 {
+    /// <summary>The toast's look: the status lines of LoadStatusTemplate.</summary>
+    class ToastViewTemplate
+    {
+        public App? root;
+
+        public object LoadDataTemplate() => LoadStatusTemplate();
+    }
+
     static object LoadStatusTemplate()
     {
         var root = new Grid();

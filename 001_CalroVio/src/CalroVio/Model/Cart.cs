@@ -66,7 +66,9 @@ namespace Misalio.Model
         public Cart(Cfg cfg)
         {
             _cfg = cfg;
-            _items = cfg.CartItemsJson is { } json ? JsonSerializer.Deserialize<List<CartItem2>>(json) ?? new() : new();
+            _items = cfg.CartItemsJson is { } json
+                ? JsonSerializer.Deserialize<List<Saved>>(json)!.Select(it => new CartItem2(it.ISBN13, it.Quantity, it.Condition, it.Edition, it.FirstInCart)).ToList()
+                : new();
         }
 
         public IReadOnlyList<CartItem2> Items => _items;
@@ -97,7 +99,9 @@ namespace Misalio.Model
             Save();
         }
 
-        void Save() => _cfg.CartItemsJson = JsonSerializer.Serialize(_items);
+        void Save() => _cfg.CartItemsJson = JsonSerializer.Serialize(_items.Select(it => new Saved(it.ISBN13, it.Quantity, it.Condition, it.Edition, it.FirstInCart)));
+
+        record Saved(string ISBN13, int Quantity, ConditionTypes Condition, EditionTypes Edition, bool FirstInCart);
     }
 
     public static class CartUtils

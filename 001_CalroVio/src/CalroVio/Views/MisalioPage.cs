@@ -28,5 +28,18 @@ namespace Misalio.Views
         }
 
         protected override bool OnBackButtonPressed() => this.OnBackButtonPressed(base.OnBackButtonPressed);
+
+        /// <summary>Writes the web pages' cookies to the device, so that the user stays signed in to them.</summary>
+        public static void SaveCookies() => CookieUtils.FlushCookies();
+    }
+}
+
+namespace Utils
+{
+    public static class CookieUtils
+    {
+        public static void FlushCookies() => Android.Webkit.CookieManager.Instance.Flush();
+
+        public static void ClearCookies() => Android.Webkit.CookieManager.Instance.RemoveAllCookies(null);
     }
 }

@@ -29,8 +29,6 @@ namespace Utils
         public static readonly BindableProperty CssProperty = BindableProperty.CreateAttached("Css", typeof(string), typeof(ImageUtils), null,
             propertyChanged: (bindable, _, newValue) => ((CssView)bindable).Css = (string?)newValue);
 
-        public static string? GetResource(BindableObject view) => (string?)view.GetValue(ResourceProperty);
-
         public static void SetResource(this Image image, string name) => image.SetValue(ResourceProperty, name);
 
         static (Assembly assembly, string resource)? Find(string name)
@@ -118,7 +116,7 @@ namespace Utils
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 
-    public class NullToFalseExtension : IValueConverter, IMarkupExtension
+    class NullToFalseExtension : IValueConverter, IMarkupExtension
     {
         public object ProvideValue(IServiceProvider serviceProvider) => this;
 

@@ -12,6 +12,7 @@ using AK.Droid;
 using Renderers;
 using Utils;
 using Services;
+using Widgets.Maui.Controls;
 using Microsoft.Maui.Controls;
 using System;
 using System.Reflection;
@@ -59,22 +60,22 @@ namespace QuaveRex
 			);
 
 			var services = new MisalioServicesContainer(
-				alertService : new AlertService(AndroidActivityService.Instance),
-				analyticsService : analyticsService,
-				appleSignInService : new EmptyAppleSignInService(),
-				misalioApiService : new Misalio.Misalio.Model.Requests.MisalioApiService(),
-				cameraPermissionService: new CameraPermissionService(AndroidActivityService.Instance),
-				copyPasteService : new CopyPasteService(AndroidActivityService.Instance),
-				cryptographyService : new CryptographyService(),
-				externalAppService : new ExternalAppService(AndroidActivityService.Instance),
-				facebookSdkService : new FacebookSdkService(AndroidActivityService.Instance, MisalioApi.Host != "misalio.example"),
-				googleHelperService : new GoogleHelperService(AndroidActivityService.Instance),
+				alert : new AlertService(AndroidActivityService.Instance),
+				analytics : analyticsService,
+				appleSignIn : new EmptyAppleSignInService(),
+				misalioApi : new Misalio.Misalio.Model.Requests.MisalioApiService(),
+				cameraPermission : new CameraPermissionService(AndroidActivityService.Instance),
+				copyPaste : new CopyPasteService(AndroidActivityService.Instance),
+				cryptography : new CryptographyService(),
+				externalApp : new ExternalAppService(AndroidActivityService.Instance),
+				facebookSdk : new FacebookSdkService(AndroidActivityService.Instance, MisalioApi.Host != "misalio.example"),
+				googleHelper : new GoogleHelperService(AndroidActivityService.Instance),
 				platformInfo : new PlatformInfo(AndroidActivityService.Instance),
-				screenOnService : new ScreenOnService(AndroidActivityService.Instance),
-				soundService : new SoundService(AndroidActivityService.Instance, embeddedResourceService),
+				screenOn : new ScreenOnService(AndroidActivityService.Instance),
+				sound : new SoundService(AndroidActivityService.Instance, embeddedResourceService),
 				storage : new Storage(),
-				systemActionsService : new SystemActionsService(AndroidActivityService.Instance),
-				vibrateService : new VibrateService(AndroidActivityService.Instance),
+				systemActions : new SystemActionsService(AndroidActivityService.Instance),
+				vibrate : new VibrateService(AndroidActivityService.Instance),
 				imageRepository: imageRepository
 			);
 
