@@ -12,7 +12,7 @@ using AView = Android.Views.View;
 
 namespace Device;
 
-sealed class Phone
+public sealed class Phone
 {
     readonly QuaveRex.MainActivity _activity;
     readonly List<(string name, Action tap)> _tappables = new();
@@ -25,8 +25,15 @@ sealed class Phone
         _activity = activity;
     }
 
-    /// <summary>Android starts the app: its application, then its main activity.</summary>
-    public static Phone Start()
+    /// <summary>Android starts the app: its application, then its main activity; then the screen settles.</summary>
+    public static async Task<Phone> StartAsync()
+    {
+        var phone = await Android.OS.Looper.MainLooper.RunAsync(Start);
+        await phone.Settle();
+        return phone;
+    }
+
+    static Phone Start()
     {
         new QuaveRex.MainApplication(0, JniHandleOwnership.DoNotTransfer).OnCreate();
         var activity = new QuaveRex.MainActivity();
@@ -48,14 +55,35 @@ sealed class Phone
     Microsoft.Maui.Controls.Window Window => _activity.MauiWindow!;
 
     /// <summary>Waits until the screen has caught up with the last action and nothing is loading.</summary>
-    public async Task Settle(int milliseconds = 500)
+    async Task Settle(int milliseconds = 500)
     {
         await Task.Delay(milliseconds);
-        for (int i = 0; i < 60 && await Android.OS.Looper.MainLooper.RunAsync(() => Screen().Contains("(loading)")); i++)
+        for (int i = 0; i < 60 && await Android.OS.Looper.MainLooper.RunAsync(() => Alert.Shown.Count == 0 && Screen().Contains("(loading)")); i++)
             await Task.Delay(250);
     }
 
-    public string Screen()
+    public Task<string> ScreenAsync() => Android.OS.Looper.MainLooper.RunAsync(Screen);
+
+    /// <summary>Does one command of the user, as typed, then hands back the screen (after an error line when it failed).</summary>
+    public async Task<string> CommandAsync(string line)
+    {
+        var space = line.IndexOf(' ');
+        var (command, argument) = space < 0 ? (line, "") : (line[..space], line[(space + 1)..].Trim());
+        string? error = null;
+        if (command == "quit")
+            await Android.OS.Looper.MainLooper.RunAsync(Quit);
+        else if (command == "wait")
+            await Task.Delay(int.TryParse(argument, out var ms) ? ms : 1000);
+        else if (command != "screen")
+        {
+            error = await Android.OS.Looper.MainLooper.RunAsync(() => Do(command, argument));
+            await Settle(command == "scan" ? 1500 : 500);
+        }
+        var screen = await ScreenAsync();
+        return error == null ? screen : $"! {error}\n{screen}";
+    }
+
+    string Screen()
     {
         _tappables.Clear();
         _inputs.Clear();
@@ -82,6 +110,8 @@ sealed class Phone
 
     void Tappable(StringBuilder screen, string name, Action tap)
     {
+        if (_tappables.Count(t => t.name == name || t.name.StartsWith(name + " #")) is var same and > 0)
+            name += $" #{same + 1}";
         _tappables.Add((name, tap));
         screen.AppendLine($"[{name}]");
     }
@@ -172,7 +202,7 @@ sealed class Phone
     }
 
     /// <summary>Does one command of the user; an error text when it could not be done.</summary>
-    public string? Do(string command, string argument)
+    string? Do(string command, string argument)
     {
         Screen();
         switch (command)
@@ -231,7 +261,7 @@ sealed class Phone
         items.Where(i => nameOf(i).Equals(name, StringComparison.OrdinalIgnoreCase)).Select(i => (T?)i).LastOrDefault()
         ?? items.Where(i => nameOf(i).Contains(name, StringComparison.OrdinalIgnoreCase)).Select(i => (T?)i).LastOrDefault();
 
-    public void Quit()
+    void Quit()
     {
         Window.SendDestroying();
         _activity.FinishAffinity();

@@ -212,10 +212,11 @@ namespace Microsoft.Maui.Controls
         /// <summary>The activity comes back to the foreground.</summary>
         public void SendResumed() => Resumed?.Invoke(this, EventArgs.Empty);
 
-        /// <summary>The activity finishes.</summary>
+        /// <summary>The activity finishes: the window shows nothing more.</summary>
         public void SendDestroying()
         {
             Hide();
+            MauiContext = null;
             Destroying?.Invoke(this, EventArgs.Empty);
         }
     }

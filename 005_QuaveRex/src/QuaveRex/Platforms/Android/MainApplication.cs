@@ -76,7 +76,8 @@ namespace QuaveRex
 				storage : new Storage(),
 				systemActions : new SystemActionsService(AndroidActivityService.Instance),
 				vibrate : new VibrateService(AndroidActivityService.Instance),
-				imageRepository: imageRepository
+				imageRepository: imageRepository,
+				pushNotifications: new FirebasePushNotifications()
 			);
 
 			// main setup

@@ -1,0 +1,184 @@
+using System.Text.RegularExpressions;
+using Device;
+using Misalio;
+
+namespace QuaveRex.Tests;
+
+/// <summary>The app started as the phone starts it, used through its screens as a user would.</summary>
+[Collection("Device")]
+public class AppTests
+{
+    const string BottomCartTab = "tap 120,591";
+    const string BottomProfileTab = "tap 240,591";
+    const string SearchButton = "tap 15,60";
+
+    static readonly string Pearls = Pictures.Ean13("9780306406157");
+    static readonly string CLanguage = Pictures.Ean13("9780131103627");
+
+    static async Task<string> Run(Phone phone, params string[] commands)
+    {
+        var screen = "";
+        foreach (var command in commands)
+            screen = await phone.CommandAsync(command);
+        return screen;
+    }
+
+    /// <summary>A new install, past the tutorial, at the scanner.</summary>
+    static async Task<Phone> StartAtScanner()
+    {
+        ServerFixture.NewInstall();
+        var phone = await Phone.StartAsync();
+        await phone.CommandAsync("tap Skip");
+        return phone;
+    }
+
+    static async Task<string> RegisterUpToStep3(Phone phone)
+    {
+        var email = $"{Guid.NewGuid():N}@example.com";
+        return await Run(phone, BottomCartTab, "tap Checkout", "tap Register",
+            $"type [Enter email] {email}", $"type [Repeat email] {email}", "type [Password] secret1", "type [Repeat password] secret1", "tap Create account",
+            $"type [Repeat email] {email}", "type [Password] secret1", "type [First name] Ann", "type [Last name] Lee", "type [Address 1] 1 Main St",
+            "type [City] Springfield", "type [State] Illinois", "type [ZIP] 62701", "type [Phone] 5550100", "tap Next", "tap Next");
+    }
+
+    static async Task<string> SignedUpUser()
+    {
+        var email = $"{Guid.NewGuid():N}@example.com";
+        await MisalioApi.Register(email, "secret1", null);
+        return email;
+    }
+
+    static Task OpenPush(params (string key, string value)[] data) =>
+        Android.OS.Looper.MainLooper.RunAsync(() => AK.Droid.FirebasePushNotifications.Open(data.ToDictionary(d => d.key, d => d.value)));
+
+    [Fact]
+    public async Task FirstStartShowsTheTutorialAndTheNextStartTheScanner()
+    {
+        var install = ServerFixture.NewInstall();
+        var phone = await Phone.StartAsync();
+        Assert.StartsWith("== TutorialPage2 ==", await phone.ScreenAsync());
+        await phone.CommandAsync("quit");
+
+        Android.Content.Context.DataDirectory = install;
+        phone = await Phone.StartAsync();
+        var screen = await phone.ScreenAsync();
+        await phone.CommandAsync("quit");
+
+        Assert.StartsWith("== WidgetsHostPage ==", screen);
+        Assert.Contains("(camera)", screen);
+    }
+
+    [Fact]
+    public async Task ScannedBookIsAddedToTheCart()
+    {
+        var phone = await StartAtScanner();
+        var scanned = await Run(phone, $"scan {Pearls}");
+        var cart = await Run(phone, BottomCartTab);
+        await phone.CommandAsync("quit");
+
+        Assert.Contains("Programming Pearls\n$9.25\nAdded to cart", scanned);
+        Assert.Contains("Programming Pearls", cart);
+        Assert.Contains("Total: $9.25", cart);
+    }
+
+    [Fact]
+    public async Task WithAutoAddOffTheScannedBookWaitsForConfirmation()
+    {
+        var phone = await StartAtScanner();
+        var dialog = await Run(phone, "tap Auto add to cart", $"scan {Pearls}");
+        var cart = await Run(phone, "tap Add to cart", BottomCartTab);
+        await phone.CommandAsync("quit");
+
+        Assert.Contains("ISBN13: \n9780306406157", dialog);
+        Assert.Contains("You earn $9.25\n[Add to cart]", dialog);
+        Assert.Contains("Programming Pearls", cart);
+    }
+
+    [Fact]
+    public async Task TypedIsbnsThatAreWrongGiveToasts()
+    {
+        var phone = await StartAtScanner();
+        var wrongCheckDigit = await Run(phone, "type [Enter ISBN] 9780306406158");
+        var unknown = await Run(phone, "type [Enter ISBN] 9781593279288");
+        var tooShort = await Run(phone, "type [Enter ISBN] 123", SearchButton);
+        await phone.CommandAsync("quit");
+
+        Assert.Contains("9780306406158\nWrong ISBN", wrongCheckDigit);
+        Assert.Contains("ISBN 9781593279288 not found", unknown);
+        Assert.Contains("Should be 10 or 13 digits", tooShort);
+    }
+
+    [Fact]
+    public async Task SignInWithAWrongPasswordGivesItsAlert()
+    {
+        var email = await SignedUpUser();
+        var phone = await StartAtScanner();
+        var screen = await Run(phone, BottomProfileTab, "tap Sign in", $"type [Enter email] {email}", "type [Password] wrong1", "tap Sign in");
+        var answered = await Run(phone, "answer OK");
+        await phone.CommandAsync("quit");
+
+        Assert.Contains("-- alert: Sign in --\nWrong email or password", screen);
+        Assert.DoesNotContain("-- alert", answered);
+    }
+
+    [Fact]
+    public async Task SignedInUserSignsOutInMyAccount()
+    {
+        var email = await SignedUpUser();
+        var phone = await StartAtScanner();
+        var signedIn = await Run(phone, BottomProfileTab, "tap Sign in", $"type [Enter email] {email}", "type [Password] secret1", "tap Sign in");
+        var signedOut = await Run(phone, "tap Sign out");
+        await phone.CommandAsync("quit");
+
+        Assert.StartsWith("== MyAccountPage ==", signedIn);
+        Assert.Contains("Sign out", signedIn);
+        Assert.Contains("/ Sign in]", signedOut);
+        Assert.DoesNotContain("Sign out", signedOut);
+    }
+
+    [Fact]
+    public async Task RegisteredUserChecksOutAndSeesTheOrderOnTheThankYouPage()
+    {
+        var phone = await StartAtScanner();
+        await Run(phone, $"scan {Pearls}", $"scan {CLanguage}");
+        var step3 = await RegisterUpToStep3(phone);
+        var notAccepted = await Run(phone, "tap Submit");
+        var thankYou = await Run(phone, "answer OK", "tap I accept", "tap Submit");
+        await phone.CommandAsync("quit");
+
+        Assert.StartsWith("== CheckoutStep3Page ==", step3);
+        Assert.Contains("2 books\n$20.45", step3);
+        Assert.Contains("Please accept the terms and conditions", notAccepted);
+        Assert.StartsWith("== WebBrowserPage2 ==", thankYou);
+        Assert.Matches(new Regex(@"\[Thank you! / Order #M\d+ confirmed"), thankYou);
+    }
+
+    [Fact]
+    public async Task PushedPromoCodeIsAppliedAtCheckout()
+    {
+        var phone = await StartAtScanner();
+        await OpenPush(("push_notification_action", "apply_promo"), ("promo_code", "WELCOME5"), ("promo_title", "Welcome"), ("promo_body", "$5 more"));
+        await Run(phone, "wait 500", $"scan {Pearls}", $"scan {CLanguage}");
+        var step3 = await RegisterUpToStep3(phone);
+        await phone.CommandAsync("quit");
+
+        Assert.Contains("Promo WELCOME5: +$5.00\nTotal: $25.45", step3);
+    }
+
+    [Fact]
+    public async Task ReviewBoxStarsMakeTheReview()
+    {
+        var phone = await StartAtScanner();
+        await OpenPush(("push_notification_action", "open_review"), ("review_text", "How do you like us?"));
+        var review = await Run(phone, "wait 500");
+        var threeStars = await Run(phone, "tap rate_star_grey.png #3");
+        var submitted = await Run(phone, "tap Submit");
+        await phone.CommandAsync("quit");
+
+        Assert.Contains("Enjoying our App?", review);
+        Assert.Contains("[Submit (disabled)]", review);
+        Assert.Contains("[ui2.rate_star_gold.png #3]\n[ui2.rate_star_grey.png]", threeStars);
+        Assert.Contains("[Submit]", threeStars);
+        Assert.StartsWith("== WebBrowserPage2 ==\nContacts", submitted);
+    }
+}
