@@ -18,7 +18,7 @@ public sealed class Phone
     readonly List<(string name, Action tap)> _tappables = new();
     readonly List<(string name, Action<string> type, Action focus)> _inputs = new();
     Action<string>? _typeTarget;
-    int _openedShown;
+    int _openedBefore;
 
     Phone(QuaveRex.MainActivity activity)
     {
@@ -76,6 +76,8 @@ public sealed class Phone
             await Task.Delay(int.TryParse(argument, out var ms) ? ms : 1000);
         else if (command != "screen")
         {
+            lock (Android.Content.Context.StartedActivities)
+                _openedBefore = Android.Content.Context.StartedActivities.Count;
             error = await Android.OS.Looper.MainLooper.RunAsync(() => Do(command, argument));
             await Settle(command == "scan" ? 1500 : 500);
         }
@@ -100,11 +102,8 @@ public sealed class Phone
             screen.AppendLine(string.Join(" ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null).Select(b => $"<{b}>")));
         }
         lock (Android.Content.Context.StartedActivities)
-        {
-            foreach (var intent in Android.Content.Context.StartedActivities.Skip(_openedShown))
+            foreach (var intent in Android.Content.Context.StartedActivities.Skip(_openedBefore))
                 screen.AppendLine($"(opened {intent.Data})");
-            _openedShown = Android.Content.Context.StartedActivities.Count;
-        }
         return screen.ToString().TrimEnd();
     }
 
@@ -118,6 +117,8 @@ public sealed class Phone
 
     void Input(StringBuilder screen, string name, string? text, Action<string> type, Action focus)
     {
+        if (_inputs.Count(i => i.name == name || i.name.StartsWith(name + " #")) is var same and > 0)
+            name += $" #{same + 1}";
         _inputs.Add((name, type, focus));
         screen.AppendLine($"[{name}: {text}]");
     }
@@ -165,6 +166,9 @@ public sealed class Phone
                 Input(screen, picker.Title ?? "picker", picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "",
                     text => picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i.Equals(text, StringComparison.OrdinalIgnoreCase)) ?? text), () => { });
                 screen.AppendLine($"  ({string.Join(" | ", picker.Items)})");
+                break;
+            case Microsoft.Maui.Controls.WebView { Source: { } source }:
+                screen.AppendLine(source is UrlWebViewSource { Url: { } url } ? $"(web page {url})" : "(web page)");
                 break;
             case Loading or ActivityIndicator { IsRunning: true }:
                 screen.AppendLine("(loading)");
@@ -225,6 +229,8 @@ public sealed class Phone
                 if (argument.StartsWith('[') && argument.IndexOf(']') is var end and > 0)
                 {
                     target = Find(_inputs, i => i.name, argument[1..end])?.type;
+                    if (target == null)
+                        return $"no input named {argument[1..end]}";
                     argument = argument[(end + 1)..].Trim();
                 }
                 target ??= _inputs.Count > 0 ? _inputs[^1].type : null;
