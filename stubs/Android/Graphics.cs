@@ -39,16 +39,6 @@ namespace Android.Graphics.Drawables
     public class Drawable : Java.Lang.Object
     {
     }
-
-    public class ColorDrawable : Drawable
-    {
-        public ColorDrawable(Color color)
-        {
-            Color = color;
-        }
-
-        public Color Color { get; }
-    }
 }
 
 namespace Android.Graphics
@@ -57,21 +47,9 @@ namespace Android.Graphics
     {
     }
 
-    /// <summary>A decoded picture: its size and its pixels, four bytes (RGBA) each.</summary>
+    /// <summary>A decoded picture.</summary>
     public class Bitmap : Java.Lang.Object
     {
-        internal Bitmap(int width, int height, byte[] rgba)
-        {
-            Width = width;
-            Height = height;
-            Rgba = rgba;
-        }
-
-        public int Width { get; }
-
-        public int Height { get; }
-
-        internal byte[] Rgba { get; }
     }
 
     /// <summary>Decodes PNG, JPEG, BMP and GIF pictures, handing on to StbImageSharp.</summary>
@@ -86,8 +64,8 @@ namespace Android.Graphics
         {
             try
             {
-                var image = StbImageSharp.ImageResult.FromStream(stream, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
-                return new Bitmap(image.Width, image.Height, image.Data);
+                StbImageSharp.ImageResult.FromStream(stream, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+                return new Bitmap();
             }
             catch (Exception)
             {

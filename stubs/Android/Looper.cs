@@ -10,12 +10,9 @@ namespace Android.OS
 
         public static Looper MainLooper { get; } = new();
 
-        public Thread Thread { get; }
-
         Looper()
         {
-            Thread = new Thread(Loop) { IsBackground = true, Name = "main" };
-            Thread.Start();
+            new Thread(Loop) { IsBackground = true, Name = "main" }.Start();
         }
 
         void Loop()

@@ -18,8 +18,6 @@ namespace Android.Views
 
         public ViewGroup.LayoutParams? LayoutParameters { get; set; }
 
-        public Drawable? Background { get; private set; }
-
         public bool IsAttachedToWindow { get; private set; }
 
         public int Left { get; private set; }
@@ -44,8 +42,6 @@ namespace Android.Views
             Click?.Invoke(this, EventArgs.Empty);
             return true;
         }
-
-        public bool IsFocused => _focused == this;
 
         public event EventHandler<FocusChangeEventArgs>? FocusChange;
 
@@ -84,9 +80,9 @@ namespace Android.Views
 
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
 
-        public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
+        public void SetBackgroundColor(Color color) { }
 
-        public void SetBackgroundDrawable(Drawable? drawable) => Background = drawable;
+        public void SetBackgroundDrawable(Drawable? drawable) { }
 
         /// <summary>The host shows the view in the window.</summary>
         public void AttachToWindow()

@@ -269,6 +269,7 @@ public sealed class Phone
 
     void Quit()
     {
+        Window.SendStopped();
         Window.SendDestroying();
         _activity.FinishAffinity();
     }

@@ -209,9 +209,6 @@ namespace Microsoft.Maui.Controls
         /// <summary>The activity goes to the background.</summary>
         public void SendStopped() => Stopped?.Invoke(this, EventArgs.Empty);
 
-        /// <summary>The activity comes back to the foreground.</summary>
-        public void SendResumed() => Resumed?.Invoke(this, EventArgs.Empty);
-
         /// <summary>The activity finishes: the window shows nothing more.</summary>
         public void SendDestroying()
         {

@@ -82,6 +82,26 @@ public class AppTests
     }
 
     [Fact]
+    public async Task WithoutCameraPermissionTheScannerOffersTheSettings()
+    {
+        Android.Content.Context.DeniedPermissions.Add(Android.Manifest.Permission.Camera);
+        try
+        {
+            var phone = await StartAtScanner();
+            var screen = await Run(phone, "wait 1500");
+            var settings = await Run(phone, "tap Open settings");
+            await phone.CommandAsync("quit");
+
+            Assert.Contains("No camera permissions\n[Open settings]", screen);
+            Assert.Contains("(opened package:com.example.app)", settings);
+        }
+        finally
+        {
+            Android.Content.Context.DeniedPermissions.Clear();
+        }
+    }
+
+    [Fact]
     public async Task WithAutoAddOffTheScannedBookWaitsForConfirmation()
     {
         var phone = await StartAtScanner();

@@ -15,9 +15,6 @@ namespace Misalio
     {
         public SerializableAttribute(AKJson.SerializableModes modes)
         {
-            Modes = modes;
         }
-
-        public AKJson.SerializableModes Modes { get; }
     }
 }

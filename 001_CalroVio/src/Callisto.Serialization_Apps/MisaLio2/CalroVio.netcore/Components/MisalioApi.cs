@@ -147,17 +147,14 @@ namespace Misalio
 
     public class CheckoutParams
     {
+        /// <summary>The session and the user's details as the service has them; the sign-in profiles are not needed past the sign-in.</summary>
         public CheckoutParams(Session session, ValidateUserResponse payload, Services.GoogleHelperUserProfile? googleProfile, Services.FacebookUserProfile? facebookProfile)
         {
             Session = session;
             Payload = payload;
-            GoogleProfile = googleProfile;
-            FacebookProfile = facebookProfile;
         }
 
         public Session Session { get; }
         public ValidateUserResponse Payload { get; set; }
-        public Services.GoogleHelperUserProfile? GoogleProfile { get; }
-        public Services.FacebookUserProfile? FacebookProfile { get; }
     }
 }
