@@ -82,14 +82,7 @@ namespace Microsoft.Maui.Controls
         public View? Content
         {
             get => _content;
-            set
-            {
-                if (_content != null)
-                    RemoveLogicalChild(_content);
-                _content = value;
-                if (value != null)
-                    AddLogicalChild(value);
-            }
+            set => ReplaceLogicalChild(ref _content, value);
         }
     }
 

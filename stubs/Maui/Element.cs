@@ -63,6 +63,16 @@ namespace Microsoft.Maui.Controls
             child.Parent = this;
         }
 
+        /// <summary>Puts the child in the field in place of the one there, as a logical child.</summary>
+        internal void ReplaceLogicalChild<T>(ref T? field, T? child) where T : Element
+        {
+            if (field != null)
+                RemoveLogicalChild(field);
+            field = child;
+            if (child != null)
+                AddLogicalChild(child);
+        }
+
         internal void RemoveLogicalChild(Element child)
         {
             if (_children.Remove(child))

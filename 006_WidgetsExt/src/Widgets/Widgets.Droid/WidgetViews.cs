@@ -60,118 +60,105 @@ namespace Widgets.Droid
         }
     }
 
+    /// <summary>Keeps an Android view in step with the widget it shows, until it shows another.</summary>
+    sealed class WidgetBinding(ViewFactory factory, IWidgetView view)
+    {
+        readonly CompositeDisposable _disposables = [];
+
+        public AWidget Widget { get; private set; } = null!;
+
+        public void Bind<TWidget>(AWidget widget, Action<TWidget> update) where TWidget : AWidget
+        {
+            _disposables.Clear();
+            Widget = widget;
+            if (widget == null)
+                return;
+            widget.BasicSubscriptions(view, factory, _disposables);
+            widget.OnChanged(() => update((TWidget)widget), _disposables);
+        }
+    }
+
     public class BorderWidgetView : View, IWidgetView
     {
-        readonly ViewFactory _factory;
-        readonly CompositeDisposable _disposables = [];
-        BorderWidget? _widget;
+        readonly WidgetBinding _binding;
 
         public BorderWidgetView(ViewFactory factory) : base(factory.Context)
         {
-            _factory = factory;
+            _binding = new(factory, this);
         }
 
         public View AndroidView => this;
 
         public AWidget Widget
         {
-            get => _widget!;
-            set
-            {
-                _disposables.Clear();
-                _widget = (BorderWidget)value;
-                if (_widget is not { } widget)
-                    return;
-                widget.BasicSubscriptions(this, _factory, _disposables);
-                widget.OnChanged(() => SetBackgroundColor(widget.FillColor.ToColor()), _disposables);
-            }
+            get => _binding.Widget;
+            set => _binding.Bind<BorderWidget>(value, widget => SetBackgroundColor(widget.FillColor.ToColor()));
         }
     }
 
     public class TextWidgetView : TextView, IWidgetView
     {
-        readonly ViewFactory _factory;
-        readonly CompositeDisposable _disposables = [];
-        TextWidget? _widget;
+        readonly WidgetBinding _binding;
 
         public TextWidgetView(ViewFactory factory) : base(factory.Context)
         {
-            _factory = factory;
+            _binding = new(factory, this);
         }
 
         public View AndroidView => this;
 
         public AWidget Widget
         {
-            get => _widget!;
-            set
+            get => _binding.Widget;
+            set => _binding.Bind<TextWidget>(value, widget =>
             {
-                _disposables.Clear();
-                _widget = (TextWidget)value;
-                if (_widget is not { } widget)
-                    return;
-                widget.BasicSubscriptions(this, _factory, _disposables);
-                widget.OnChanged(() =>
-                {
-                    Text = widget.Text;
-                    SetTextColor(widget.TextColor.ToColor());
-                }, _disposables);
-            }
+                Text = widget.Text;
+                SetTextColor(widget.TextColor.ToColor());
+            });
         }
     }
 
     public class ButtonWidgetView : Button, IWidgetView
     {
-        readonly ViewFactory _factory;
-        readonly CompositeDisposable _disposables = [];
-        ButtonWidget? _widget;
+        readonly WidgetBinding _binding;
 
         public ButtonWidgetView(ViewFactory factory) : base(factory.Context)
         {
-            _factory = factory;
+            _binding = new(factory, this);
         }
 
         public View AndroidView => this;
 
         public AWidget Widget
         {
-            get => _widget!;
-            set
+            get => _binding.Widget;
+            set => _binding.Bind<ButtonWidget>(value, widget =>
             {
-                _disposables.Clear();
-                _widget = (ButtonWidget)value;
-                if (_widget is not { } widget)
-                    return;
-                widget.BasicSubscriptions(this, _factory, _disposables);
-                widget.OnChanged(() =>
-                {
-                    Text = widget.Text;
-                    SetTextColor(widget.TextColor.ToColor());
-                    SetBackgroundColor(widget.BorderFillColor.ToColor());
-                }, _disposables);
-            }
+                Text = widget.Text;
+                SetTextColor(widget.TextColor.ToColor());
+                SetBackgroundColor(widget.BorderFillColor.ToColor());
+            });
         }
     }
 
     public class TextInputWidgetView : EditText, IWidgetView
     {
-        readonly ViewFactory _factory;
-        readonly CompositeDisposable _disposables = [];
-        TextInputWidget? _widget;
+        readonly WidgetBinding _binding;
         bool _syncing;
 
         public TextInputWidgetView(ViewFactory factory) : base(factory.Context)
         {
-            _factory = factory;
+            _binding = new(factory, this);
             TextChanged += (_, _) => Sync(() =>
             {
-                _widget!.Selection = (SelectionStart, SelectionEnd);
-                _widget.Text = Text;
+                var widget = (TextInputWidget)_binding.Widget;
+                widget.Selection = (SelectionStart, SelectionEnd);
+                widget.Text = Text;
             });
             FocusChange += (_, e) =>
             {
-                if (_widget != null)
-                    _widget.Focused = e.HasFocus;
+                if (_binding.Widget is TextInputWidget widget)
+                    widget.Focused = e.HasFocus;
             };
         }
 
@@ -179,31 +166,23 @@ namespace Widgets.Droid
 
         public AWidget Widget
         {
-            get => _widget!;
-            set
+            get => _binding.Widget;
+            set => _binding.Bind<TextInputWidget>(value, widget => Sync(() =>
             {
-                _disposables.Clear();
-                _widget = (TextInputWidget)value;
-                if (_widget is not { } widget)
-                    return;
-                widget.BasicSubscriptions(this, _factory, _disposables);
-                widget.OnChanged(() => Sync(() =>
-                {
-                    Hint = widget.Hint;
-                    Text = widget.Text;
-                    SetSelection(widget.Selection.Item1, widget.Selection.Item2);
-                    if (widget.Focused)
-                        RequestFocus();
-                    else
-                        ClearFocus();
-                }), _disposables);
-            }
+                Hint = widget.Hint;
+                Text = widget.Text;
+                SetSelection(widget.Selection.Item1, widget.Selection.Item2);
+                if (widget.Focused)
+                    RequestFocus();
+                else
+                    ClearFocus();
+            }));
         }
 
         /// <summary>Copies between the view and the widget one way at a time.</summary>
         void Sync(Action copy)
         {
-            if (_widget == null || _syncing)
+            if (_binding.Widget == null || _syncing)
                 return;
             _syncing = true;
             try
@@ -219,26 +198,19 @@ namespace Widgets.Droid
 
     public class ImageWidgetView : ImageView, IWidgetView
     {
-        readonly ViewFactory _factory;
-        readonly CompositeDisposable _disposables = [];
-        AWidget? _widget;
+        readonly WidgetBinding _binding;
 
         public ImageWidgetView(ViewFactory factory) : base(factory.Context)
         {
-            _factory = factory;
+            _binding = new(factory, this);
         }
 
         public View AndroidView => this;
 
         public AWidget Widget
         {
-            get => _widget!;
-            set
-            {
-                _disposables.Clear();
-                _widget = value;
-                value?.BasicSubscriptions(this, _factory, _disposables);
-            }
+            get => _binding.Widget;
+            set => _binding.Bind<ImageWidget>(value, _ => { });
         }
     }
 }
