@@ -23,6 +23,18 @@ public class AppTests
         return screen;
     }
 
+    /// <summary>Scans the picture and waits until the screen shows the text (the camera works at its own pace).</summary>
+    static async Task<string> Scan(Phone phone, string picture, string until)
+    {
+        var screen = await phone.CommandAsync($"scan {picture}");
+        for (int i = 0; i < 60 && !screen.Contains(until); i++)
+        {
+            await Task.Delay(250);
+            screen = await phone.ScreenAsync();
+        }
+        return screen;
+    }
+
     /// <summary>A new install, past the tutorial, at the scanner.</summary>
     static async Task<Phone> StartAtScanner()
     {
@@ -72,7 +84,7 @@ public class AppTests
     public async Task ScannedBookIsAddedToTheCart()
     {
         var phone = await StartAtScanner();
-        var scanned = await Run(phone, $"scan {Pearls}");
+        var scanned = await Scan(phone, Pearls, "Added to cart");
         var cart = await Run(phone, BottomCartTab);
         await phone.CommandAsync("quit");
 
@@ -105,7 +117,8 @@ public class AppTests
     public async Task WithAutoAddOffTheScannedBookWaitsForConfirmation()
     {
         var phone = await StartAtScanner();
-        var dialog = await Run(phone, "tap Auto add to cart", $"scan {Pearls}");
+        await phone.CommandAsync("tap Auto add to cart");
+        var dialog = await Scan(phone, Pearls, "[Add to cart]");
         var cart = await Run(phone, "tap Add to cart", BottomCartTab);
         await phone.CommandAsync("quit");
 
@@ -160,7 +173,8 @@ public class AppTests
     public async Task RegisteredUserChecksOutAndSeesTheOrderOnTheThankYouPage()
     {
         var phone = await StartAtScanner();
-        await Run(phone, $"scan {Pearls}", $"scan {CLanguage}");
+        await Scan(phone, Pearls, "Programming Pearls");
+        await Scan(phone, CLanguage, "The C Programming Language");
         var step3 = await RegisterUpToStep3(phone);
         var notAccepted = await Run(phone, "tap Submit");
         var thankYou = await Run(phone, "answer OK", "tap I accept", "tap Submit");
@@ -178,7 +192,9 @@ public class AppTests
     {
         var phone = await StartAtScanner();
         await OpenPush(("push_notification_action", "apply_promo"), ("promo_code", "WELCOME5"), ("promo_title", "Welcome"), ("promo_body", "$5 more"));
-        await Run(phone, "wait 500", $"scan {Pearls}", $"scan {CLanguage}");
+        await phone.CommandAsync("wait 500");
+        await Scan(phone, Pearls, "Programming Pearls");
+        await Scan(phone, CLanguage, "The C Programming Language");
         var step3 = await RegisterUpToStep3(phone);
         await phone.CommandAsync("quit");
 
