@@ -12,7 +12,6 @@ namespace Microsoft.Maui.Controls
         TwoWay,
         OneWay,
         OneWayToSource,
-        OneTime,
     }
 
     public interface IValueConverter

@@ -251,18 +251,12 @@ namespace Microsoft.Maui.Controls
 
     public enum WebNavigationEvent
     {
-        Back = 1,
-        Forward = 2,
         NewPage = 3,
-        Refresh = 4,
     }
 
     public enum WebNavigationResult
     {
         Success = 1,
-        Cancel = 2,
-        Timeout = 3,
-        Failure = 4,
     }
 
     public class WebNavigationEventArgs : EventArgs

@@ -218,8 +218,6 @@ namespace Microsoft.Maui.Hosting
 
         public static MauiAppBuilder CreateBuilder(bool useDefaults = true) => new();
 
-        public IServiceProvider Services => this;
-
         public object? GetService(Type serviceType) => null;
 
         internal Controls.Application CreateApplication() => _appFactory(this);

@@ -81,7 +81,6 @@ namespace Microsoft.Maui.Controls
     {
         None = 0,
         Bold = 1,
-        Italic = 2,
     }
 
     public enum StackOrientation
