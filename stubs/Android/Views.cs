@@ -54,6 +54,8 @@ namespace Android.Views
             _focused?.ClearFocus();
             _focused = this;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
+            if (this is Widget.EditText)
+                SoftKeyboardChanged?.Invoke();
             return true;
         }
 
@@ -63,7 +65,14 @@ namespace Android.Views
                 return;
             _focused = null;
             FocusChange?.Invoke(this, new FocusChangeEventArgs(false));
+            if (this is Widget.EditText)
+                SoftKeyboardChanged?.Invoke();
         }
+
+        /// <summary>The soft keyboard's height: it shows while a text input has the focus.</summary>
+        public static int SoftKeyboardHeight => _focused is Widget.EditText ? 260 : 0;
+
+        public static event Action? SoftKeyboardChanged;
 
         public class FocusChangeEventArgs(bool hasFocus) : EventArgs
         {
@@ -99,6 +108,7 @@ namespace Android.Views
             if (!IsAttachedToWindow)
                 return;
             IsAttachedToWindow = false;
+            ClearFocus();
             OnDetachedFromWindow();
         }
 

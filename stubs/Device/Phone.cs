@@ -1,5 +1,7 @@
 // Stand-in for the phone: what its screen shows, as text, and what the user does on it.
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Android.Hardware;
 using Android.Runtime;
 using Android.Widget;
@@ -18,6 +20,7 @@ public sealed class Phone
     readonly List<(string name, Action tap)> _tappables = new();
     readonly List<(string name, Action<string> type, Action focus)> _inputs = new();
     Action<string>? _typeTarget;
+    Microsoft.Maui.Controls.WebView? _webView;
     int _openedBefore;
 
     Phone(QuaveRex.MainActivity activity)
@@ -35,6 +38,7 @@ public sealed class Phone
 
     static Phone Start()
     {
+        Microsoft.Maui.Controls.WebView.Site = new Uri(Environment.GetEnvironmentVariable("MISALIO_API_URL")!);
         new QuaveRex.MainApplication(0, JniHandleOwnership.DoNotTransfer).OnCreate();
         var activity = new QuaveRex.MainActivity();
         activity.PerformCreate(null);
@@ -79,7 +83,7 @@ public sealed class Phone
             lock (Android.Content.Context.StartedActivities)
                 _openedBefore = Android.Content.Context.StartedActivities.Count;
             error = await Android.OS.Looper.MainLooper.RunAsync(() => Do(command, argument));
-            await Settle(command == "scan" ? 1500 : 500);
+            await Settle(command is "scan" or "go" ? 1500 : 500);
         }
         var screen = await ScreenAsync();
         return error == null ? screen : $"! {error}\n{screen}";
@@ -89,10 +93,19 @@ public sealed class Phone
     {
         _tappables.Clear();
         _inputs.Clear();
+        _webView = null;
         var screen = new StringBuilder();
         screen.AppendLine($"== {Window.Page?.GetType().Name} ==");
         if (Window.Page != null)
             Walk(Window.Page, screen);
+        if (AView.SoftKeyboardHeight > 0)
+            screen.AppendLine("(soft keyboard)");
+        if (Alert.Shown.Count > 0)
+        {
+            _tappables.Clear();
+            _inputs.Clear();
+            _webView = null;
+        }
         foreach (var alert in Alert.Shown.ToList())
         {
             screen.AppendLine($"-- alert: {alert.Title} --");
@@ -167,8 +180,13 @@ public sealed class Phone
                     text => picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i.Equals(text, StringComparison.OrdinalIgnoreCase)) ?? text), () => { });
                 screen.AppendLine($"  ({string.Join(" | ", picker.Items)})");
                 break;
-            case Microsoft.Maui.Controls.WebView { Source: { } source }:
-                screen.AppendLine(source is UrlWebViewSource { Url: { } url } ? $"(web page {url})" : "(web page)");
+            case Microsoft.Maui.Controls.WebView { Address: { } address } webView:
+                _webView = webView;
+                screen.AppendLine(address == "about:blank" ? "(web page)" : $"(web page {address})");
+                if (webView.IsLoading)
+                    screen.AppendLine("(loading)");
+                foreach (var line in TextOfHtml(webView.Html ?? ""))
+                    screen.AppendLine(line);
                 break;
             case Loading or ActivityIndicator { IsRunning: true }:
                 screen.AppendLine("(loading)");
@@ -199,11 +217,24 @@ public sealed class Phone
                 screen.AppendLine(text == "LOADING" ? "(loading)" : text);
                 break;
             case Android.Views.ViewGroup group:
+                if (group.Clickable)
+                    Tappable(screen, $"area at {left},{top}", () => group.PerformClick());
                 for (int i = 0; i < group.ChildCount; i++)
                     WalkAndroid(group.GetChildAt(i), screen, left, top);
                 break;
         }
     }
+
+    /// <summary>The lines of text that a web page shows.</summary>
+    static IEnumerable<string> TextOfHtml(string html)
+    {
+        html = Regex.Replace(html, @"<(head|script|style)\b[\s\S]*?</\1>", "", RegexOptions.IgnoreCase);
+        html = Regex.Replace(Regex.Replace(html, @"<(br|/?(p|div|h\d|li|tr))\b[^>]*>", "\n", RegexOptions.IgnoreCase), "<[^>]*>", "");
+        return html.Split('\n').Select(line => Regex.Replace(WebUtility.HtmlDecode(line), @"\s+", " ").Trim()).Where(line => line.Length > 0);
+    }
+
+    /// <summary>The error text when the page holds nothing by that name; while an alert shows, the page under it takes nothing.</summary>
+    static string NotFound(string error) => Alert.Shown.Count > 0 ? $"{error} while the alert is open" : error;
 
     /// <summary>Does one command of the user; an error text when it could not be done.</summary>
     string? Do(string command, string argument)
@@ -223,19 +254,19 @@ public sealed class Phone
                     _typeTarget = input.type;
                     return null;
                 }
-                return $"nothing to tap named {argument}";
+                return NotFound($"nothing to tap named {argument}");
             case "type":
-                var target = _typeTarget;
+                var target = Alert.Shown.Count > 0 ? null : _typeTarget;
                 if (argument.StartsWith('[') && argument.IndexOf(']') is var end and > 0)
                 {
                     target = Find(_inputs, i => i.name, argument[1..end])?.type;
                     if (target == null)
-                        return $"no input named {argument[1..end]}";
+                        return NotFound($"no input named {argument[1..end]}");
                     argument = argument[(end + 1)..].Trim();
                 }
                 target ??= _inputs.Count > 0 ? _inputs[^1].type : null;
                 if (target == null)
-                    return "no input to type into";
+                    return NotFound("no input to type into");
                 target(argument);
                 return null;
             case "scan":
@@ -256,6 +287,26 @@ public sealed class Phone
                 if (!argument.Equals(alert.Accept, StringComparison.OrdinalIgnoreCase) && !argument.Equals(alert.Cancel, StringComparison.OrdinalIgnoreCase))
                     return $"the alert has no button {argument}";
                 alert.Answer(argument.Equals(alert.Accept, StringComparison.OrdinalIgnoreCase));
+                return null;
+            case "go":
+                if (_webView == null)
+                    return NotFound("no web page");
+                return _webView.GoTo(argument) ? null : $"no address {argument}";
+            case "push":
+                var data = new Dictionary<string, string>();
+                foreach (var pair in argument.Split(';').Select(p => p.Split('=', 2)))
+                {
+                    if (pair.Length < 2)
+                        return $"not a key=value pair: {pair[0]}";
+                    data[pair[0].Trim()] = pair[1].Trim();
+                }
+                AK.Droid.FirebasePushNotifications.Open(data);
+                return null;
+            case "deny":
+                Android.Content.Context.DeniedPermissions.Add($"android.permission.{argument.ToUpperInvariant()}");
+                return null;
+            case "allow":
+                Android.Content.Context.DeniedPermissions.Remove($"android.permission.{argument.ToUpperInvariant()}");
                 return null;
             default:
                 return $"unknown command {command}";

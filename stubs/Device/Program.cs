@@ -1,6 +1,7 @@
 // Stand-in for the phone that runs QuaveRex: Android starts MainApplication and MainActivity, the
 // window shows the app's page, and the user's commands (read on standard input) reach the screen.
-// Commands: screen, tap <text>, type [<input>] <text>, scan <picture>, back, answer <button>, wait <ms>, quit.
+// Commands: screen, tap <text>, type [<input>] <text>, scan <picture>, back, answer <button>, go <address>,
+// push <key>=<value>; ..., deny <permission>, allow <permission>, wait <ms>, quit.
 using Device;
 
 if (Environment.GetEnvironmentVariable("MISALIO_API_URL") == null)

@@ -288,15 +288,30 @@ namespace Microsoft.Maui.Controls
     }
 
     /// <summary>
-    /// A renderer stand-in: setting the source raises <see cref="Navigating"/>, then, unless that is
-    /// cancelled, <see cref="Navigated"/>; nothing is loaded.
+    /// A renderer stand-in: setting the source, or moving to an address as a link or a redirect in the
+    /// page does, raises <see cref="Navigating"/>, then, unless that is cancelled, loads the page and
+    /// raises <see cref="Navigated"/>. An HTML source is the page; an address of the site's host is
+    /// requested from the site, in the site's scheme; other addresses load nothing.
     /// </summary>
     public class WebView : View
     {
+        static readonly HttpClient Client = new();
+
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(WebViewSource), typeof(WebView),
             propertyChanged: (bindable, _, newValue) => ((WebView)bindable).Load((WebViewSource?)newValue));
 
+        /// <summary>The site that the device reaches (the host sets it): its host's pages are requested from it.</summary>
+        public static Uri? Site { get; set; }
+
         public WebViewSource? Source { get => (WebViewSource?)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+
+        /// <summary>The address of the page shown.</summary>
+        public string? Address { get; private set; }
+
+        /// <summary>The HTML of the page shown, when there is one.</summary>
+        public string? Html { get; private set; }
+
+        public bool IsLoading { get; private set; }
 
         public event EventHandler<WebNavigatingEventArgs>? Navigating;
 
@@ -304,13 +319,41 @@ namespace Microsoft.Maui.Controls
 
         void Load(WebViewSource? source)
         {
-            if (source == null)
-                return;
-            var url = source is UrlWebViewSource { Url: { } u } ? u : "about:blank";
+            if (source != null)
+                Move(source, source is UrlWebViewSource { Url: { } u } ? u : "about:blank");
+        }
+
+        /// <summary>Moves to the address, relative to the page's own; false when it is no address.</summary>
+        public bool GoTo(string address)
+        {
+            if (!Uri.TryCreate(Address, UriKind.Absolute, out var page) || !Uri.TryCreate(page, address, out var url))
+                if (!Uri.TryCreate(address, UriKind.Absolute, out url))
+                    return false;
+            Move(new UrlWebViewSource { Url = url.ToString() }, url.ToString());
+            return true;
+        }
+
+        async void Move(WebViewSource source, string url)
+        {
             var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
             Navigating?.Invoke(this, navigating);
-            if (!navigating.Cancel)
-                Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
+            if (navigating.Cancel)
+                return;
+            (Address, Html) = (url, (source as HtmlWebViewSource)?.Html);
+            if (Site != null && Uri.TryCreate(url, UriKind.Absolute, out var page) && page.Authority == Site.Authority)
+            {
+                IsLoading = true;
+                try
+                {
+                    using var response = await Client.GetAsync(new UriBuilder(page) { Scheme = Site.Scheme, Port = Site.Port }.Uri);
+                    Html = response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : null;
+                }
+                catch (HttpRequestException)
+                {
+                }
+                IsLoading = false;
+            }
+            Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
         }
     }
 }
@@ -384,7 +427,8 @@ namespace Microsoft.Maui.Controls
 
         internal static void Fill(Layout layout)
         {
-            layout.Children.Clear();
+            while (layout.Children.Count > 0)
+                layout.Children.RemoveAt(layout.Children.Count - 1);
             if (layout.GetValue(ItemTemplateProperty) is not DataTemplate template || layout.GetValue(ItemsSourceProperty) is not System.Collections.IEnumerable items)
                 return;
             foreach (var item in items)

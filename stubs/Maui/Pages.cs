@@ -1,6 +1,7 @@
 // Stand-in for .NET MAUI: pages, the application and its window. A window shows one page: the page
 // appears, and each element of it whose type has a registered handler gets one, whose Android view
-// is laid out over the window and attached to it. Alerts wait for the host's answer.
+// is laid out over the window and attached to it; while the soft keyboard shows, over what it leaves
+// when the app asks for WindowSoftInputModeAdjust.Resize. Alerts wait for the host's answer.
 using AView = Android.Views.View;
 
 namespace Microsoft.Maui
@@ -160,7 +161,23 @@ namespace Microsoft.Maui.Controls
         internal void Open(IMauiContext context)
         {
             MauiContext = context;
+            AView.SoftKeyboardChanged += LayOut;
             Show();
+        }
+
+        void LayOut()
+        {
+            foreach (var handler in _handlers)
+                if (handler.PlatformView is AView view)
+                    LayOut(view);
+        }
+
+        void LayOut(AView view)
+        {
+            var metrics = MauiContext!.Context.Resources.DisplayMetrics;
+            var resize = Application.Current?.GetValue(PlatformConfiguration.AndroidSpecific.Application.WindowSoftInputModeAdjustProperty)
+                is PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Resize;
+            view.Layout(0, 0, metrics.WidthPixels, metrics.HeightPixels - (resize ? AView.SoftKeyboardHeight : 0));
         }
 
         void Show()
@@ -190,8 +207,7 @@ namespace Microsoft.Maui.Controls
                 _handlers.Add(handler);
                 if (handler.PlatformView is AView view)
                 {
-                    var metrics = MauiContext.Context.Resources.DisplayMetrics;
-                    view.Layout(0, 0, metrics.WidthPixels, metrics.HeightPixels);
+                    LayOut(view);
                     view.AttachToWindow();
                 }
             }
@@ -206,6 +222,7 @@ namespace Microsoft.Maui.Controls
         public void SendDestroying()
         {
             Hide();
+            AView.SoftKeyboardChanged -= LayOut;
             MauiContext = null;
             Destroying?.Invoke(this, EventArgs.Empty);
         }

@@ -1,5 +1,6 @@
 // Stand-in for the Misalio web API: books and prices from books.json, users, tokens, orders and
-// promo codes in memory. Errors are answered as {"error": "..."} with a 4xx status.
+// promo codes in memory; PayPal's return to the service records the PayPal account it names. Errors
+// are answered as {"error": "..."} with a 4xx status.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 
@@ -97,6 +98,18 @@ public static class Server
             user.Data["firstName"] ??= (string?)body["given_name"];
             user.Data["lastName"] ??= (string?)body["family_name"];
             return Results.Json(SignIn(user));
+        });
+
+        // Where PayPal sends the user back after the sign-in: the PayPal account it names is the user's, confirmed.
+        app.MapGet("/paypal/process/identity", (string user, string? email) =>
+        {
+            if (users.Values.FirstOrDefault(u => u.UserId == user) is not { } found)
+                return Error(404, "Please sign in again");
+            if (email == null || !email.Contains('@'))
+                return Error(400, "The PayPal sign-in was not completed");
+            found.Data["paypalEmail"] = email;
+            found.Data["paypalEmailConfirmed"] = true;
+            return Results.Content($"<html><body><p>PayPal account {System.Net.WebUtility.HtmlEncode(email)} confirmed</p></body></html>", "text/html");
         });
 
         app.MapPost("/api/user/push", (JsonObject body) => UserOf(body) != null ? Results.Json(new JsonObject()) : Error(401, "Please sign in again"));

@@ -31,6 +31,7 @@ namespace Misalio.Pages2.Checkout
 			{
 				case ConditionTypes.LikeNew: return "Like New";
 				case ConditionTypes.VeryGood: return "Very Good";
+				case ConditionTypes.Good: return "Good";
 				case ConditionTypes.Acceptable:
 				default: return "Acceptable";
 			}
