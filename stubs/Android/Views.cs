@@ -70,7 +70,7 @@ namespace Android.Views
         }
 
         /// <summary>The soft keyboard's height: it shows while a text input has the focus.</summary>
-        public static int SoftKeyboardHeight => _focused is Widget.EditText ? 260 : 0;
+        public static int SoftKeyboardHeight => _focused is Widget.EditText { IsAttachedToWindow: true } ? 260 : 0;
 
         public static event Action? SoftKeyboardChanged;
 

@@ -60,9 +60,6 @@ public class AppTests
         return email;
     }
 
-    static Task OpenPush(params (string key, string value)[] data) =>
-        Android.OS.Looper.MainLooper.RunAsync(() => AK.Droid.FirebasePushNotifications.Open(data.ToDictionary(d => d.key, d => d.value)));
-
     [Fact]
     public async Task FirstStartShowsTheTutorialAndTheNextStartTheScanner()
     {
@@ -96,21 +93,38 @@ public class AppTests
     [Fact]
     public async Task WithoutCameraPermissionTheScannerOffersTheSettings()
     {
-        Android.Content.Context.DeniedPermissions.Add(Android.Manifest.Permission.Camera);
+        ServerFixture.NewInstall();
+        var phone = await Phone.StartAsync();
         try
         {
-            var phone = await StartAtScanner();
-            var screen = await Run(phone, "wait 1500");
+            var screen = await Run(phone, "deny camera", "tap Skip", "wait 1000");
             var settings = await Run(phone, "tap Open settings");
-            await phone.CommandAsync("quit");
 
             Assert.Contains("No camera permissions\n[Open settings]", screen);
             Assert.Contains("(opened package:com.example.app)", settings);
         }
         finally
         {
-            Android.Content.Context.DeniedPermissions.Clear();
+            await Run(phone, "allow camera", "quit");
         }
+    }
+
+    [Fact]
+    public async Task SoftKeyboardBringsTheIsbnKeysAndTheCameraTapHidesIt()
+    {
+        var phone = await StartAtScanner();
+        var keyboard = await Run(phone, "tap Enter ISBN");
+        var typed = await Run(phone, "tap 978", "tap X");
+        var hidden = await Run(phone, "tap area");
+        await phone.CommandAsync("quit");
+
+        Assert.Contains("[978]\n[X]", keyboard);
+        Assert.Contains("(soft keyboard)", keyboard);
+        Assert.DoesNotContain("120,591", keyboard);
+        Assert.Contains("[Enter ISBN: 978X]", typed);
+        Assert.DoesNotContain("(soft keyboard)", hidden);
+        Assert.DoesNotContain("[978]", hidden);
+        Assert.Contains("120,591", hidden);
     }
 
     [Fact]
@@ -147,10 +161,12 @@ public class AppTests
         var email = await SignedUpUser();
         var phone = await StartAtScanner();
         var screen = await Run(phone, BottomProfileTab, "tap Sign in", $"type [Enter email] {email}", "type [Password] wrong1", "tap Sign in");
+        var underTheAlert = await Run(phone, "tap Register");
         var answered = await Run(phone, "answer OK");
         await phone.CommandAsync("quit");
 
         Assert.Contains("-- alert: Sign in --\nWrong email or password", screen);
+        Assert.StartsWith("! nothing to tap named Register while the alert is open\n== LoginPage2 ==", underTheAlert);
         Assert.DoesNotContain("-- alert", answered);
     }
 
@@ -176,12 +192,14 @@ public class AppTests
         await Scan(phone, Pearls, "Programming Pearls");
         await Scan(phone, CLanguage, "The C Programming Language");
         var step3 = await RegisterUpToStep3(phone);
-        var notAccepted = await Run(phone, "tap Submit");
+        var orderDetails = await Run(phone, "tap Order details");
+        var notAccepted = await Run(phone, "back", "tap Submit");
         var thankYou = await Run(phone, "answer OK", "tap I accept", "tap Submit");
         await phone.CommandAsync("quit");
 
         Assert.StartsWith("== CheckoutStep3Page ==", step3);
         Assert.Contains("2 books\n$20.45", step3);
+        Assert.Contains("ISBN10: 0306406152\nCondition: Good\nQuantity: 1", orderDetails);
         Assert.Contains("Please accept the terms and conditions", notAccepted);
         Assert.StartsWith("== WebBrowserPage2 ==", thankYou);
         Assert.Matches(new Regex(@"\[Thank you! / Order #M\d+ confirmed"), thankYou);
@@ -191,8 +209,7 @@ public class AppTests
     public async Task PushedPromoCodeIsAppliedAtCheckout()
     {
         var phone = await StartAtScanner();
-        await OpenPush(("push_notification_action", "apply_promo"), ("promo_code", "WELCOME5"), ("promo_title", "Welcome"), ("promo_body", "$5 more"));
-        await phone.CommandAsync("wait 500");
+        await phone.CommandAsync("push push_notification_action=apply_promo; promo_code=WELCOME5; promo_title=Welcome; promo_body=$5 more");
         await Scan(phone, Pearls, "Programming Pearls");
         await Scan(phone, CLanguage, "The C Programming Language");
         var step3 = await RegisterUpToStep3(phone);
@@ -205,8 +222,7 @@ public class AppTests
     public async Task ReviewBoxStarsMakeTheReview()
     {
         var phone = await StartAtScanner();
-        await OpenPush(("push_notification_action", "open_review"), ("review_text", "How do you like us?"));
-        var review = await Run(phone, "wait 500");
+        var review = await Run(phone, "push push_notification_action=open_review; review_text=How do you like us?");
         var threeStars = await Run(phone, "tap rate_star_grey.png #3");
         var submitted = await Run(phone, "tap Submit");
         await phone.CommandAsync("quit");
@@ -216,5 +232,54 @@ public class AppTests
         Assert.Contains("[ui2.rate_star_gold.png #3]\n[ui2.rate_star_grey.png]", threeStars);
         Assert.Contains("[Submit]", threeStars);
         Assert.StartsWith("== WebBrowserPage2 ==\nContacts", submitted);
+    }
+
+    [Fact]
+    public async Task PayPalSignInSetsTheAccountThatTheOrderIsPaidTo()
+    {
+        var phone = await StartAtScanner();
+        await Scan(phone, Pearls, "Programming Pearls");
+        await Scan(phone, CLanguage, "The C Programming Language");
+        await RegisterUpToStep3(phone);
+        var paypalPage = await Run(phone, "tap Set your PayPal account");
+        var userId = Regex.Match(paypalPage, @"\?user=(\w+)").Groups[1].Value;
+        var step3 = await Run(phone, $"go /paypal/process/identity?user={userId}&email=ann.pay@example.com");
+        var thankYou = await Run(phone, "tap I accept", "tap Submit");
+        await phone.CommandAsync("quit");
+
+        Assert.StartsWith("== WebBrowserPage2 ==\nPaypal", paypalPage);
+        Assert.Contains("[x] [PayPal]\n[PayPal: ann.pay@example.com]", step3);
+        Assert.Matches(new Regex(@"\[Thank you! / Order #M\d+ confirmed"), thankYou);
+    }
+
+    [Fact]
+    public async Task ConditionsGuideShowsItsTextAndMailLinksOpenTheMailApp()
+    {
+        var phone = await StartAtScanner();
+        await Scan(phone, Pearls, "Programming Pearls");
+        var guide = await Run(phone, BottomCartTab, "tap Conditions guide");
+        var mail = await Run(phone, "go mailto:help@example.com");
+        await phone.CommandAsync("quit");
+
+        Assert.Contains("(web page)\nLike New\nNo marks, writing or highlighting", guide);
+        Assert.Contains("(opened mailto:help@example.com)", mail);
+        Assert.StartsWith("== ConditionInfoPage ==", mail);
+    }
+
+    [Fact]
+    public async Task CartShowsEachBookOnceAfterTheGuideAndAfterRemove()
+    {
+        var phone = await StartAtScanner();
+        await Scan(phone, Pearls, "Programming Pearls");
+        await Scan(phone, CLanguage, "The C Programming Language");
+        var returned = await Run(phone, BottomCartTab, "tap Conditions guide", "tap view_arrow_back.png");
+        var removed = await Run(phone, "tap Remove");
+        await phone.CommandAsync("quit");
+
+        Assert.Single(Regex.Matches(returned, "Programming Pearls"));
+        Assert.Single(Regex.Matches(returned, "The C Programming Language"));
+        Assert.Equal(2, Regex.Matches(returned, @"\[Remove").Count);
+        Assert.DoesNotContain("Programming Pearls", removed);
+        Assert.Single(Regex.Matches(removed, "The C Programming Language"));
     }
 }

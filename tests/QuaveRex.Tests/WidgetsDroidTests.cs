@@ -76,5 +76,6 @@ public class WidgetsDroidTests
         Assert.Equal(ViewStates.Gone, buttonView.Visibility);
         buttonView.PerformClick();
         Assert.Equal(1, clicks);
+        view.DetachFromWindow();
     }
 }
