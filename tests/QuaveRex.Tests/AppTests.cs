@@ -225,6 +225,7 @@ public class AppTests
         var review = await Run(phone, "push push_notification_action=open_review; review_text=How do you like us?");
         var threeStars = await Run(phone, "tap rate_star_grey.png #3");
         var submitted = await Run(phone, "tap Submit");
+        var fiveStars = await Run(phone, "push push_notification_action=open_review; review_text=How do you like us?", "tap rate_star_grey.png #5", "tap Submit");
         await phone.CommandAsync("quit");
 
         Assert.Contains("Enjoying our App?", review);
@@ -232,6 +233,7 @@ public class AppTests
         Assert.Contains("[ui2.rate_star_gold.png #3]\n[ui2.rate_star_grey.png]", threeStars);
         Assert.Contains("[Submit]", threeStars);
         Assert.StartsWith("== WebBrowserPage2 ==\nContacts", submitted);
+        Assert.Contains("(opened market://details?id=", fiveStars);
     }
 
     [Fact]

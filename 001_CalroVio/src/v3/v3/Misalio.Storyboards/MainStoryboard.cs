@@ -858,6 +858,7 @@ namespace Misalio.Storyboards
                     case MisalioDevice.PlatformId.iOS:
                         _externalAppService.OpenBrowser($"https://apps.apple.com/us/app/xxx/id{Cfg.AppleId}?action=write-review");
                         break;
+                    case MisalioDevice.PlatformId.MauiAndroid:
                     case MisalioDevice.PlatformId.GooglePlay:
                         _externalAppService.OpenBrowser($"market://details?id={Cfg.GooglePackageId}");
                         break;
