@@ -326,9 +326,8 @@ namespace Microsoft.Maui.Controls
         /// <summary>Moves to the address, relative to the page's own; false when it is no address.</summary>
         public bool GoTo(string address)
         {
-            if (!Uri.TryCreate(Address, UriKind.Absolute, out var page) || !Uri.TryCreate(page, address, out var url))
-                if (!Uri.TryCreate(address, UriKind.Absolute, out url))
-                    return false;
+            if (!Uri.TryCreate(new Uri(Address ?? "about:blank"), address, out var url))
+                return false;
             Move(new UrlWebViewSource { Url = url.ToString() }, url.ToString());
             return true;
         }
