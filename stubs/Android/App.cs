@@ -94,7 +94,7 @@ namespace Android.Util
 
 namespace Android.Media
 {
-    /// <summary>Plays a sound file: a device stand-in, it checks the file and logs it.</summary>
+    /// <summary>Plays a sound file: a device stand-in, it checks the file and logs it; the sound ends at once.</summary>
     public class MediaPlayer : Java.Lang.Object
     {
         string? _path;
@@ -107,6 +107,14 @@ namespace Android.Media
                 throw new FileNotFoundException(_path);
         }
 
-        public void Start() => Android.Util.Log.Info("MediaPlayer", $"playing {Path.GetFileName(_path)}");
+        public event EventHandler? Completion;
+
+        public void Start()
+        {
+            Android.Util.Log.Info("MediaPlayer", $"playing {Path.GetFileName(_path)}");
+            Android.OS.Looper.MainLooper.Post(() => Completion?.Invoke(this, EventArgs.Empty));
+        }
+
+        public void Release() => Android.Util.Log.Info("MediaPlayer", $"released {Path.GetFileName(_path)}");
     }
 }

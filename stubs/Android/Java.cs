@@ -28,8 +28,15 @@ namespace Android.Runtime
 
 namespace Java.Lang
 {
-    public class Object : Android.Runtime.IJavaObject
+    public class Object : Android.Runtime.IJavaObject, IDisposable
     {
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing) { }
     }
 }
 

@@ -64,6 +64,9 @@ namespace Android.Gms.Vision
 
         public abstract SparseArray Detect(Frame frame);
 
+        /// <summary>Frees the detector; the stand-in's detectors hold nothing native.</summary>
+        public void Release() { }
+
         public class Detections : Java.Lang.Object
         {
             public SparseArray DetectedItems { get; } = new();

@@ -81,10 +81,22 @@ public class AppTests
     public async Task ScannedBookIsAddedToTheCart()
     {
         var phone = await StartAtScanner();
-        var scanned = await Scan(phone, Pearls, "Added to cart");
-        var cart = await Run(phone, BottomCartTab);
-        await phone.CommandAsync("quit");
+        var log = new StringWriter();
+        var stderr = Console.Error;
+        Console.SetError(TextWriter.Synchronized(log));
+        string scanned, cart;
+        try
+        {
+            scanned = await Scan(phone, Pearls, "Added to cart");
+            cart = await Run(phone, BottomCartTab);
+            await phone.CommandAsync("quit");
+        }
+        finally
+        {
+            Console.SetError(stderr);
+        }
 
+        Assert.Contains("I/MediaPlayer: released complete3.wav", log.ToString());
         Assert.Contains("Programming Pearls\n$9.25\nAdded to cart", scanned);
         Assert.Contains("Programming Pearls", cart);
         Assert.Contains("Total: $9.25", cart);
@@ -243,12 +255,24 @@ public class AppTests
         await Scan(phone, Pearls, "Programming Pearls");
         await Scan(phone, CLanguage, "The C Programming Language");
         await RegisterUpToStep3(phone);
+        var server = Environment.GetEnvironmentVariable("MISALIO_API_URL");
+        Environment.SetEnvironmentVariable("MISALIO_API_URL", $"http://127.0.0.1:{Phone.FreePort()}");
+        string closedOffline;
+        try
+        {
+            closedOffline = await Run(phone, "tap Set your PayPal account", "tap view_arrow_back.png");
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MISALIO_API_URL", server);
+        }
         var paypalPage = await Run(phone, "tap Set your PayPal account");
         var userId = Regex.Match(paypalPage, @"\?user=(\w+)").Groups[1].Value;
         var step3 = await Run(phone, $"go /paypal/process/identity?user={userId}&email=ann.pay@example.com");
         var thankYou = await Run(phone, "tap I accept", "tap Submit");
         await phone.CommandAsync("quit");
 
+        Assert.StartsWith("== CheckoutStep3Page ==", closedOffline);
         Assert.StartsWith("== WebBrowserPage2 ==\nPaypal", paypalPage);
         Assert.Contains("[x] [PayPal]\n[PayPal: ann.pay@example.com]", step3);
         Assert.Matches(new Regex(@"\[Thank you! / Order #M\d+ confirmed"), thankYou);

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using Android.OS;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -35,7 +36,7 @@ public class MauiTests
     public async Task ShownPageGivesWidgetsHostControlItsHandlerAndRootWidget()
     {
         ViewFactory? registered = null;
-        ViewFactoryServiceContainer.AddRegistration(factory => registered = factory);
+        ViewFactoryServiceContainer.AddRegistration(factory => registered ??= factory);
         var control = new WidgetsHostControl();
         var page = new ContentPage { Content = control };
         var widget = new TextWidget { Text = "Scan ISBN" };
@@ -61,6 +62,20 @@ public class MauiTests
         activity.MauiWindow!.Page = new ContentPage();
         Assert.Null(root.Content);
         Assert.Null(control.Handler);
+    }
+
+    [Fact]
+    public void FactoryOfAGoneActivityIsLetGo()
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static WeakReference FactoryOfNewActivity() => new(ViewFactoryServiceContainer.GetFactory(new MauiAppCompatActivity()));
+
+        var factory = FactoryOfNewActivity();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+
+        Assert.False(factory.IsAlive);
     }
 
     [Fact]

@@ -68,6 +68,48 @@ public class ServicesTests
     }
 
     [Fact]
+    public async Task SavedSignInIsDroppedWhenTheServerRefusesItAndKeptWhenUnreachable()
+    {
+        var cfg = new Cfg(NewStorage()) { savedUserId = "u1", savedToken = "wrong" };
+        var server = Environment.GetEnvironmentVariable("MISALIO_API_URL");
+        Environment.SetEnvironmentVariable("MISALIO_API_URL", $"http://127.0.0.1:{(global::Device.Phone.FreePort())}");
+        try
+        {
+            await cfg.CheckSavedToken();
+            Assert.True(cfg.IsLoggedIn);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MISALIO_API_URL", server);
+        }
+
+        await cfg.CheckSavedToken();
+        Assert.False(cfg.IsLoggedIn);
+    }
+
+    sealed class FailingBookInfoService : IBookInfoService
+    {
+        public Task<BookDescription> SearchAsync(string isbn, bool firstBook) => GetBookDescriptionAsync(isbn, firstBook);
+
+        public Task<BookDescription> GetBookDescriptionAsync(string isbn13, bool firstInCart) =>
+            Task.FromException<BookDescription>(new TaskCanceledException("The request timed out"));
+    }
+
+    [Fact]
+    public void FailedBookRequestEndsTheLoadingOfTheCartAndTheOrderDetails()
+    {
+        var cart = new Cart(new Cfg(NewStorage()));
+        cart.Add(new CartItem2("9780306406157", 1, ConditionTypes.Good, EditionTypes.Paperback, isFirstBook: true));
+
+        var orderDetails = new Misalio.Pages2.Checkout.OrderDetailsViewModel(() => { }, cart, new FailingBookInfoService());
+        var cartPage = new Misalio.Pages2.CartPage2ViewModel(null!, cart, new FailingBookInfoService(), null!, null!, null!, null!, null!, null!);
+
+        Assert.False(orderDetails.Loading);
+        Assert.Equal("", orderDetails.Total);
+        Assert.False(cartPage.Loading);
+    }
+
+    [Fact]
     public async Task SearchGivesTheServersErrorForAnUnknownIsbnAndNoInternetWhenUnreachable()
     {
         var bookInfo = new BookInfoService(new MisalioApiService(), NewStorage());

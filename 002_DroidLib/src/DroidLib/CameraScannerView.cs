@@ -77,6 +77,17 @@ namespace CameraView.Droid
       _permissionMonitor.Changed += UpdateCamera;
     }
 
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+      {
+        _barcodeDetector.Release();
+        _textDetector.Release();
+        _barcodeAndTextDetector.Release();
+      }
+      base.Dispose(disposing);
+    }
+
     private void OnSurfaceCreated(ISurfaceHolder holder)
     {
       _permissionMonitor.Start(Context);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Widgets.Droid;
 
 namespace Widgets.Maui.Controls;
@@ -9,7 +10,7 @@ using Android.Content;
 public class ViewFactoryServiceContainer
 {
 	private static readonly List<Action<ViewFactory>> _registrations = new List<Action<ViewFactory>>();
-	private static readonly Dictionary<Context, ViewFactory> _cache = new Dictionary<Context, ViewFactory>();
+	private static readonly ConditionalWeakTable<Context, ViewFactory> _cache = new ConditionalWeakTable<Context, ViewFactory>();
 
 	public static void AddRegistration(Action<ViewFactory> registration)
 	{
@@ -20,7 +21,7 @@ public class ViewFactoryServiceContainer
 	{
 		if (!_cache.TryGetValue(context, out var result))
 		{
-			_cache[context] = result = new ViewFactory(context);
+			_cache.Add(context, result = new ViewFactory(context));
 			foreach (var registration in _registrations)
 			{
 				registration(result);

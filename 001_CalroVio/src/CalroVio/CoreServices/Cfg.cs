@@ -210,8 +210,10 @@ namespace Misalio
                 if (await MisalioApi.ValidateToken(savedUserId, savedToken))
                     return;
             }
-            catch
-            {     
+            catch (System.Exception e)
+            {
+                CalroVioLoggerBuilder.Shared.Error(e);
+                return;
             }
             
             savedToken = null;

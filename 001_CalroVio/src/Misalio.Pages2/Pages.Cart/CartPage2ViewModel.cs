@@ -91,14 +91,20 @@ class CartPage2ViewModel : DefaultBaseViewModel
     async Task LoadAsync()
     {
         Loading = true;
-        foreach (var item in _cart.Items.ToList())
+        try
         {
-            var row = new CartItemViewModel(this, item, await _bookInfoService.GetBookDescriptionAsync(item.ISBN13, item.FirstInCart));
-            Items.Add(row);
-            await UpdatePrice(row);
+            foreach (var item in _cart.Items.ToList())
+            {
+                var row = new CartItemViewModel(this, item, await _bookInfoService.GetBookDescriptionAsync(item.ISBN13, item.FirstInCart));
+                Items.Add(row);
+                await UpdatePrice(row);
+            }
+            await UpdateTotal();
         }
-        await UpdateTotal();
-        Loading = false;
+        finally
+        {
+            Loading = false;
+        }
     }
 
     async Task UpdatePrice(CartItemViewModel row)

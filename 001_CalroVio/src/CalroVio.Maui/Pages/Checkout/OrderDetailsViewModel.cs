@@ -22,14 +22,20 @@ class OrderDetailsViewModel : DefaultBaseViewModel
         Tasks.AsyncVoid(async () =>
         {
             Loading = true;
-            foreach (var item in cart.Items.ToList())
+            try
             {
-                var desc = await bookInfoService.GetBookDescriptionAsync(item.ISBN13, item.FirstInCart);
-                var (price, _) = await CartUtils.GetPriceAsync2(item, bookInfoService);
-                Items.Add(new OrderDetailsItemViewModel(desc.ImageUrl, desc.Title, item.ISBN13, desc.ISBN10, item.Condition, item.Edition, item.Quantity, price));
+                foreach (var item in cart.Items.ToList())
+                {
+                    var desc = await bookInfoService.GetBookDescriptionAsync(item.ISBN13, item.FirstInCart);
+                    var (price, _) = await CartUtils.GetPriceAsync2(item, bookInfoService);
+                    Items.Add(new OrderDetailsItemViewModel(desc.ImageUrl, desc.Title, item.ISBN13, desc.ISBN10, item.Condition, item.Edition, item.Quantity, price));
+                }
+                Total = $"Total: ${Items.Sum(it => it.CostTotal):0.00}";
             }
-            Total = $"Total: ${Items.Sum(it => it.CostTotal):0.00}";
-            Loading = false;
+            finally
+            {
+                Loading = false;
+            }
         });
     }
 }

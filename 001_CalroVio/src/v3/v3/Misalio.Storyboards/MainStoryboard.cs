@@ -273,8 +273,15 @@ namespace Misalio.Storyboards
             _systemActionsService.ClearCookies();
             async void DoClose()
             {
-                var checkoutParams = _checkoutParams;
-                checkoutParams.Payload = await MisalioApi.ValidateUser(_checkoutParams.Session);
+                try
+                {
+                    var checkoutParams = _checkoutParams;
+                    checkoutParams.Payload = await MisalioApi.ValidateUser(_checkoutParams.Session);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                }
                 state.CompleteWithClose();
             }
             async void OnNavigating(string arg)

@@ -150,6 +150,7 @@ namespace AK.Droid
             using (var file = File.Create(path))
                 stream.CopyTo(file);
             var player = new Android.Media.MediaPlayer();
+            player.Completion += (sender, e) => player.Release();
             player.SetDataSource(path);
             player.Prepare();
             player.Start();

@@ -30,7 +30,7 @@ namespace Renderers
     {
         static readonly PropertyMapper<Entry, DefaultEntryRenderer> Mapper = new()
         {
-            [nameof(Entry.Text)] = (handler, entry) => handler.PlatformView.Text = entry.Text,
+            [nameof(Entry.Text)] = (handler, entry) => { if (handler.PlatformView.Text != entry.Text) handler.PlatformView.Text = entry.Text; },
             [nameof(Entry.Placeholder)] = (handler, entry) => handler.PlatformView.Hint = entry.Placeholder,
         };
 
