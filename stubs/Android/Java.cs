@@ -30,11 +30,7 @@ namespace Java.Lang
 {
     public class Object : Android.Runtime.IJavaObject, IDisposable
     {
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
+        public void Dispose() => Dispose(true);
 
         protected virtual void Dispose(bool disposing) { }
     }
