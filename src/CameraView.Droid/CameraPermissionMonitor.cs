@@ -54,7 +54,7 @@ namespace CameraView.Droid
 
     public static bool HasPermission(Context context)
     {
-      if ((int)Build.VERSION.SdkInt < 23)
+      if (Build.VERSION.SdkInt < BuildVersionCodes.M)
       {
         return true;
       }

@@ -268,12 +268,12 @@ namespace CameraView.Droid
         var detection = detections.ValueAt(i);
         if (detection.GetType() == typeof(TextBlock))
         {
-          var textBlock = (TextBlock)detection.JavaCast<TextBlock>();
+          var textBlock = detection.JavaCast<TextBlock>();
           textBlocks.Add(new DetectorViewResult.TextBlock(textBlock.Value, textBlock.GetCornerPoints().AsSpan().ToArray().Select(p=>(p.X, p.Y)).ToArray()));
         }
         else if (detection.GetType() == typeof(Barcode))
         {
-          var barcode = (Barcode)detection.JavaCast<Barcode>();
+          var barcode = detection.JavaCast<Barcode>();
           if (!string.IsNullOrEmpty(barcode.DisplayValue))
           {
             barcodes.Add(new DetectorViewResult.Barcode(barcode.DisplayValue, barcode.CornerPoints.Select(p => (p.X, p.Y)).ToArray()));

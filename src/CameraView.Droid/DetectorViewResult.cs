@@ -84,60 +84,58 @@ namespace CameraView.Droid
     {
       if (Format==Android.Graphics.ImageFormatType.Nv21)
       {
-        int width = Width;
-        int height = Height;
-        byte y1 = Bytes[x + y * width];
-        int pos = width * height + (x/2) *2 + (y/2) *width;
-        byte u = Bytes[pos];
-        byte v = Bytes[pos+1];
-        return (uint)(YuvToRgb(y1, v, u) << 8 | 255);
+        byte y1 = Bytes[x + y * Width];
+        int pos = Width * Height + (x/2) *2 + (y/2) *Width;
+        byte v = Bytes[pos];
+        byte u = Bytes[pos+1];
+        return (uint)(YuvToRgb(y1, u, v) << 8 | 255);
       }
       return 0;
     }
 
     private int YuvToRgb(byte sy, byte su, byte sv)
     {
-      int d1 = 255 & sy;
-      int c1 = d1 - 16;
-      if (c1 < 0)
+      int luma = 255 & sy;
+      int y = luma - 16;
+      if (y < 0)
       {
-        c1 = 0;
+        y = 0;
       }
 
-      int c3 = (255 & sv) - 128;
-      int c2 = (255 & su) - 128;
-      int i = 1192 * c1;
-      int d2 = i + 1634 * c3;
-      int d3 = i - 833 * c3 - 400 * c2;
-      int d4 = i + 2066 * c2;
-      if (d2 < 0)
+      int v = (255 & sv) - 128;
+      int u = (255 & su) - 128;
+      int y1192 = 1192 * y;
+      int r = y1192 + 1634 * v;
+      int g = y1192 - 833 * v - 400 * u;
+      int b = y1192 + 2066 * u;
+      if (r < 0)
       {
-        d2 = 0;
+        r = 0;
       }
-      else if (d2 > 262143)
+      else if (r > 262143)
       {
-        d2 = 262143;
-      }
-
-      if (d3 < 0)
-      {
-        d3 = 0;
-      }
-      else if (d3 > 262143)
-      {
-        d3 = 262143;
+        r = 262143;
       }
 
-      if (d4 < 0)
+      if (g < 0)
       {
-        d4 = 0;
+        g = 0;
       }
-      else if (d4 > 262143)
+      else if (g > 262143)
       {
-        d4 = 262143;
+        g = 262143;
       }
 
-      return d2 << 6 & 16711680 | d3 >> 2 & '\uff00' | d4 >> 10 & 255;
+      if (b < 0)
+      {
+        b = 0;
+      }
+      else if (b > 262143)
+      {
+        b = 262143;
+      }
+
+      return r << 6 & 0xff0000 | g >> 2 & 0xff00 | b >> 10 & 255;
     }
   }
 }

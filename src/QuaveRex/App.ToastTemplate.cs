@@ -61,7 +61,7 @@ public partial class App
             HorizontalTextAlignment = TextAlignment.Center,
             VerticalOptions = LayoutOptions.Center,
         };
-        var nullToFalse = (IValueConverter)((IMarkupExtension)new NullToFalseExtension()).ProvideValue(null);
+        var nullToFalse = new NullToFalseExtension();
         label.SetBinding(Label.TextProperty, new TemplateBinding(path));
         label.SetBinding(VisualElement.IsVisibleProperty, new TemplateBinding(path, converter: nullToFalse));
         return label;

@@ -64,6 +64,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        M = 23,
         UpsideDownCake = 34,
     }
 

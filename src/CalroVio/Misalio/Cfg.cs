@@ -56,11 +56,11 @@ namespace Misalio
         {
             get
             {
-                return _storage.LoadString($"InstallReferrerBroadcastReceiver.INSTALL_REFERRER", (string)null);
+                return _storage.LoadString("InstallReferrerBroadcastReceiver.INSTALL_REFERRER", null);
             }
             set
             {
-                _storage.SaveString($"InstallReferrerBroadcastReceiver.INSTALL_REFERRER", value);
+                _storage.SaveString("InstallReferrerBroadcastReceiver.INSTALL_REFERRER", value);
             }
         }
 

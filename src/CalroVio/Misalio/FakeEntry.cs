@@ -40,10 +40,10 @@ namespace Misalio
 					text = newValue;
 					
 					var prefix=text.StartsWith("978")||text.Length<=3? prefix13 : prefix10;
-					var value2 = text.ToCharArray().Select(it => it + "").ToArray();
+					var characters = text.ToCharArray().Select(it => it + "").ToArray();
 					for (var i = 0; i < chars.Length; i++)
 					{
-						var ch = value2.ElementAtOrDefault(i);
+						var ch = characters.ElementAtOrDefault(i);
 						if (!string.IsNullOrEmpty(ch)) ch = prefix[i] + ch;
 						if (chars[i].Text != ch) chars[i].Text = ch;
 					}
@@ -51,7 +51,7 @@ namespace Misalio
 					hint.IsVisible = string.IsNullOrEmpty(value);
 					TextChanged?.Invoke(this, new TextChangedEventArgs(oldValue, newValue));
 
-					CursorPosition = value2.Length;
+					CursorPosition = characters.Length;
 				}
 			}
 		}

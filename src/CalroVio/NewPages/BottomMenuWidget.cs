@@ -14,7 +14,7 @@ internal class BottomMenuWidget : OverflowWidget
     private readonly TextWidget _count;
     private int _cartCount;
 
-    public BottomMenuWidget(ImageRepository imageRepository, IPlatformInfo platformInfo, Action action1, Action action2, Action action3)
+    public BottomMenuWidget(ImageRepository imageRepository, IPlatformInfo platformInfo, Action openCamera, Action openCart, Action openProfile)
     {
         var safeBottomArea = (float)platformInfo.SafeAreaInsetsBottom;
 
@@ -25,9 +25,9 @@ internal class BottomMenuWidget : OverflowWidget
             LayoutParams = new LayoutParams().WithBottom(-6)
         };
 
-        var barcode = CreateTabButton(imageRepository, action1, "tab_barcode_gray.png", "tab_barcode_blue.png");
-        var cart = CreateTabButton(imageRepository, action2, "tab_cart_gray.png", "tab_cart_blue.png");
-        var person = CreateTabButton(imageRepository, action3, "tab_person_gray.png", "tab_person_blue2.png");
+        var barcode = CreateTabButton(imageRepository, openCamera, "tab_barcode_gray.png", "tab_barcode_blue.png");
+        var cart = CreateTabButton(imageRepository, openCart, "tab_cart_gray.png", "tab_cart_blue.png");
+        var person = CreateTabButton(imageRepository, openProfile, "tab_person_gray.png", "tab_person_blue2.png");
 
         _red = new BorderWidget
         {
@@ -65,7 +65,7 @@ internal class BottomMenuWidget : OverflowWidget
         UpdateWidgets();
     }
 
-    private static OverflowWidget CreateTabButton(ImageRepository imageRepository, Action? action, string icon1, string icon2)
+    private static OverflowWidget CreateTabButton(ImageRepository imageRepository, Action? action, string icon, string selectedIcon)
     {
         if (action == null)
         {
@@ -73,7 +73,7 @@ internal class BottomMenuWidget : OverflowWidget
             {
                 Widgets = new ImageWidget
                 {
-                    Image = imageRepository.GetImage(icon2),
+                    Image = imageRepository.GetImage(selectedIcon),
                     LayoutParams = new LayoutParams().WithSize(28, 28)
                 }
             };
@@ -83,7 +83,7 @@ internal class BottomMenuWidget : OverflowWidget
         {
             Widgets = new ButtonWidget
             {
-                Icon = imageRepository.GetImage(icon1),
+                Icon = imageRepository.GetImage(icon),
                 IconSize = new Vector2(28, 28),
                 ClickAction = action
             }

@@ -11,7 +11,7 @@ class CameraVisorWidget : OverflowWidget
     readonly CameraScannerWidget _camera;
     readonly IPlatformInfo _platformInfo;
 
-    public readonly BindableValue<FrameResult?> FrameValue = new((FrameResult?)null);
+    public readonly BindableValue<FrameResult?> FrameValue = new(null);
 
     public bool Torch 
     { 

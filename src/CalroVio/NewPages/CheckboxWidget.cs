@@ -40,7 +40,7 @@ internal class CheckboxWidget : HorizontalStackWidget
         };
 
         text.LayoutParams = new LayoutParams().WithWidth(
-                imageRepository.MesureText(text).width
+                imageRepository.MeasureText(text).width
             );
 
         Spacing = 10;

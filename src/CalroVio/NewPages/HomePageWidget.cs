@@ -113,7 +113,7 @@ internal class HomePageWidget : OverflowWidget
                 _toast,
             },
             LayoutParams = new LayoutParams()
-                .WithTop(44 + _platformInfo.SafeAreaInsetsTop - 6)
+                .WithTop(TopMenuWidget.ContentHeight + _platformInfo.SafeAreaInsetsTop - 6)
                 .WithBottom(_platformInfo.SafeAreaInsetsBottom - 6),
         };
 

@@ -65,7 +65,7 @@ public class ImageRepository
         return (widget.Font ?? _imageFactory.GetDefaultFont()).MeasureText(widget.Text, widget.FontSize);
     }
 
-    public (float width, float height) MesureText(ButtonWidget widget)
+    public (float width, float height) MeasureText(ButtonWidget widget)
     {
         return (widget.Font ?? _imageFactory.GetDefaultFont()).MeasureText(widget.Text, widget.FontSize);
     }

@@ -20,7 +20,7 @@ class TopMenuWidget : OverflowWidget
 
         var background = new BorderWidget
         {
-            FillColor = new RgbaColor(82, 190, 255), // #52BEFF
+            FillColor = ImageRepository.ColorBlueMain,
             Radius = 6,
             LayoutParams = new LayoutParams().WithTop(-6),
         };
@@ -80,7 +80,7 @@ class TopMenuWidget : OverflowWidget
 
         _price = new TextWidget
         {
-            TextColor = new RgbaColor(82, 190, 255),
+            TextColor = ImageRepository.ColorBlueMain,
             FontSize = 14,
             Font = imageRepository.OpenSans600,
             HorizontalTextAlignment = TextAlignment.Start,
@@ -120,7 +120,7 @@ class TopMenuWidget : OverflowWidget
         _cartEmpty.Visible = false;
         _cartFull.Visible = true;
 
-        var fromWidth = (float)(ContentHeight - 13);
+        var fromWidth = ContentHeight - 13;
         var toWidth = 33 + _imageRepository.MeasureText(_price).width + 6;
 
         if (!animated)

@@ -59,21 +59,11 @@ namespace Widgets.Camera.Droid {
         }
 
         private DetectorResult.TextBlock CreateTextBlock(CameraView.Droid.DetectorViewResult.TextBlock source) {
-            var text = source.Text;
-            var p1 = (Vector2)source.P1;
-            var p2 = (Vector2)source.P2;
-            var p3 = (Vector2)source.P3;
-            var p4 = (Vector2)source.P4;
-            return new DetectorResult.TextBlock(text, p1, p2, p3, p4);
+            return new DetectorResult.TextBlock(source.Text, (Vector2)source.P1, (Vector2)source.P2, (Vector2)source.P3, (Vector2)source.P4);
         }
 
         private DetectorResult.Barcode CreateBarcode(CameraView.Droid.DetectorViewResult.Barcode source) {
-            var text = source.Value;
-            var p1 = (Vector2)source.P1;
-            var p2 = (Vector2)source.P2;
-            var p3 = (Vector2)source.P3;
-            var p4 = (Vector2)source.P4;
-            return new DetectorResult.Barcode(text, p1, p2, p3, p4);
+            return new DetectorResult.Barcode(source.Value, (Vector2)source.P1, (Vector2)source.P2, (Vector2)source.P3, (Vector2)source.P4);
         }
 
         private void OnScanModeChanged(CameraScannerWidgetMode mode) {

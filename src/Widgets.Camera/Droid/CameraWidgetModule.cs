@@ -12,7 +12,7 @@ namespace Widgets.Camera.Droid {
 
     public class CameraWidgetModule {
         public static void Register(ViewFactory viewFactory) {
-            viewFactory.RegisterView<CameraScannerWidget, CameraScannerWidgetView>(viework => new CameraScannerWidgetView(viework));
+            viewFactory.RegisterView<CameraScannerWidget, CameraScannerWidgetView>(factory => new CameraScannerWidgetView(factory));
         }
     }
 }

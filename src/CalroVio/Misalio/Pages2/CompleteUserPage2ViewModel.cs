@@ -40,7 +40,7 @@ namespace Misalio.Pages2
             Address1Entry = address1;
             Address2Entry = address2;
             CityEntry = city;
-            StateEntryIndex = (from KeyValuePair<string, string> it in StateCodes.All select it).IndexOf(it => it.Key == state);
+            StateEntryIndex = StateCodes.All.IndexOf(it => it.Key == state);
             ZipEntry = zip;
             PhoneEntry = phone;
         }

@@ -73,8 +73,7 @@ namespace Misalio.Pages2
 
             Utils.Tasks.AsyncVoid(async () =>
             {
-                var total = await cart.GetTotalOffer(bookInfoService);
-                TotalPrice = total;
+                TotalPrice = await cart.GetTotalOffer(bookInfoService);
                 RaiseChanged(nameof(TotalPrice));
             });
         }

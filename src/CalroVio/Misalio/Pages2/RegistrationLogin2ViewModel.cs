@@ -38,8 +38,7 @@ class RegistrationLogin2ViewModel : DefaultBaseViewModel
         CloseCommand = close;
 
         Utils.Tasks.AsyncVoid(async () => { 
-            var totalPrice = await CartUtils.GetTotalOffer(cart, bookInfoService);
-            TotalPrice = totalPrice;
+            TotalPrice = await CartUtils.GetTotalOffer(cart, bookInfoService);
             RaiseChanged(nameof(TotalPrice));
         });
     }
@@ -76,7 +75,7 @@ class RegistrationLogin2ViewModel : DefaultBaseViewModel
             await MisalioApi.Register(email, password, _cfg.MarketRef);
 
             var res = await MisalioApi.Login(email, password);
-            CalroVioLoggerBuilder.Shared.Info((object)res.userId);
+            CalroVioLoggerBuilder.Shared.Info(res.userId);
             _tracker.TrackEvent("Registered", "success", true);
             _cfg.email = email;
 

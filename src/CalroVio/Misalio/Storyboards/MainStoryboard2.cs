@@ -377,7 +377,7 @@ namespace Misalio.Storyboards
 
         protected override void IsLoggedIn(MainStoryboardTemplate2.IsLoggedInState state)
         {
-            Session arg0 = new Session(_cfg.savedUserId, _cfg.savedToken);
+            Session session = new Session(_cfg.savedUserId, _cfg.savedToken);
             Tasks.Async(async () =>
             {
                 try
@@ -385,11 +385,11 @@ namespace Misalio.Storyboards
                     var isLoggedIn = _cfg.IsLoggedIn;
                     if (isLoggedIn)
                     {
-                        isLoggedIn = await MisalioApi.ValidateToken(arg0.userId, arg0.token);
+                        isLoggedIn = await MisalioApi.ValidateToken(session.userId, session.token);
                     }
                     if (isLoggedIn)
                     {
-                        state.CompleteWithYes(arg0);
+                        state.CompleteWithYes(session);
                         return;
                     }
                 }
@@ -401,37 +401,37 @@ namespace Misalio.Storyboards
             }).DoNotAwait();
         }
 
-        protected override void IsUserCompleted2(MainStoryboardTemplate2.IsUserCompletedState state, Session arg0)
+        protected override void IsUserCompleted2(MainStoryboardTemplate2.IsUserCompletedState state, Session session)
         {
-            IsUserCompletedImpl(state, arg0, null, null);
+            IsUserCompletedImpl(state, session, null, null);
         }
 
-        protected override void IsUserCompleted2(MainStoryboardTemplate2.IsUserCompletedState state, Session arg0, FacebookUserProfile arg1)
+        protected override void IsUserCompleted2(MainStoryboardTemplate2.IsUserCompletedState state, Session session, FacebookUserProfile facebookProfile)
         {
-            IsUserCompletedImpl(state, arg0, null, arg1);
+            IsUserCompletedImpl(state, session, null, facebookProfile);
         }
 
-        protected override void IsUserCompleted2(MainStoryboardTemplate2.IsUserCompletedState state, Session arg0, GoogleHelperUserProfile arg1)
+        protected override void IsUserCompleted2(MainStoryboardTemplate2.IsUserCompletedState state, Session session, GoogleHelperUserProfile googleProfile)
         {
-            IsUserCompletedImpl(state, arg0, arg1, null);
+            IsUserCompletedImpl(state, session, googleProfile, null);
         }
 
-        protected override void IsUserCompleted(MainStoryboardTemplate2.IsUserCompletedState state, Session arg0)
+        protected override void IsUserCompleted(MainStoryboardTemplate2.IsUserCompletedState state, Session session)
         {
-            IsUserCompletedImpl(state, arg0, null, null);
+            IsUserCompletedImpl(state, session, null, null);
         }
 
-        protected override void IsUserCompleted(MainStoryboardTemplate2.IsUserCompletedState state, Session arg0, GoogleHelperUserProfile arg1)
+        protected override void IsUserCompleted(MainStoryboardTemplate2.IsUserCompletedState state, Session session, GoogleHelperUserProfile googleProfile)
         {
-            IsUserCompletedImpl(state, arg0, arg1, null);
+            IsUserCompletedImpl(state, session, googleProfile, null);
         }
 
-        protected override void IsUserCompleted(MainStoryboardTemplate2.IsUserCompletedState state, Session arg0, FacebookUserProfile arg1)
+        protected override void IsUserCompleted(MainStoryboardTemplate2.IsUserCompletedState state, Session session, FacebookUserProfile facebookProfile)
         {
-            IsUserCompletedImpl(state, arg0, null, arg1);
+            IsUserCompletedImpl(state, session, null, facebookProfile);
         }
 
-        protected async void IsUserCompletedImpl(MainStoryboardTemplate2.IsUserCompletedState state, Session session, GoogleHelperUserProfile arg1, FacebookUserProfile arg2)
+        protected async void IsUserCompletedImpl(MainStoryboardTemplate2.IsUserCompletedState state, Session session, GoogleHelperUserProfile googleProfile, FacebookUserProfile facebookProfile)
         {
             try
             {
@@ -449,7 +449,7 @@ namespace Misalio.Storyboards
                     }
                 }
                 var request = await MisalioApi.ValidateUser(session);
-                state.CompleteWithYes(new CheckoutParams(session, request, arg1, arg2));
+                state.CompleteWithYes(new CheckoutParams(session, request, googleProfile, facebookProfile));
             }
             catch (Exception ex)
             {
@@ -497,9 +497,9 @@ namespace Misalio.Storyboards
             RegistrationImpl(state, false);
         }
 
-        protected override void SaveCheckoutParams2(MainStoryboardTemplate2.SaveCheckoutParamsState state, CheckoutParams arg0)
+        protected override void SaveCheckoutParams2(MainStoryboardTemplate2.SaveCheckoutParamsState state, CheckoutParams checkoutParams)
         {
-            SaveCheckoutParams(state, arg0);
+            SaveCheckoutParams(state, checkoutParams);
         }
 
         protected void LoginImpl(MainStoryboardTemplate2.LoginState state, bool showLastStepEarn)
@@ -538,7 +538,7 @@ namespace Misalio.Storyboards
                     _eventTracker,
                     () => state.CompleteWithClose(),
                     () => state.CompleteWithClose(),
-                    (Session arg0) => state.CompleteWithRegistrationCompleted(arg0),
+                    (Session session) => state.CompleteWithRegistrationCompleted(session),
                     showLastStepEarn
                     ),
                 () => new RegistrationLogin2Page(_platformInfo)
@@ -694,16 +694,16 @@ namespace Misalio.Storyboards
             }
         }
 
-        protected override void SaveCheckoutParams(MainStoryboardTemplate2.SaveCheckoutParamsState state, CheckoutParams arg0)
+        protected override void SaveCheckoutParams(MainStoryboardTemplate2.SaveCheckoutParamsState state, CheckoutParams checkoutParams)
         {
-            _checkoutParams = arg0;
+            _checkoutParams = checkoutParams;
 
-            _cfg.savedUserId = arg0.Session.userId;
-            _cfg.savedToken = arg0.Session.token;
+            _cfg.savedUserId = checkoutParams.Session.userId;
+            _cfg.savedToken = checkoutParams.Session.token;
 
-            if (arg0.Payload.data.email.IsEmail())
+            if (checkoutParams.Payload.data.email.IsEmail())
             {
-                _cfg.email = arg0.Payload.data.email;
+                _cfg.email = checkoutParams.Payload.data.email;
             }
 
             state.CompleteWithNext();
@@ -746,12 +746,12 @@ namespace Misalio.Storyboards
             Checkout(state, _checkoutParams.Session);
         }
 
-        protected override void Checkout(MainStoryboardTemplate2.CheckoutState state, Session arg0)
+        protected override void Checkout(MainStoryboardTemplate2.CheckoutState state, Session session)
         {
             _eventTracker.TrackEvent("CheckoutOpened");
 
-            _cfg.savedUserId = arg0.userId;
-            _cfg.savedToken = arg0.token;
+            _cfg.savedUserId = session.userId;
+            _cfg.savedToken = session.token;
 
 
             var paypalEmail = _checkoutParams.Payload.data.paypalEmailConfirmed ? _checkoutParams.Payload.data.paypalEmail : "";
@@ -763,10 +763,10 @@ namespace Misalio.Storyboards
                     _bookInfoService,
                     _alertService,
                     _eventTracker,
-                    arg0,
+                    session,
                     paypalEmail,
-                    () => state.CompleteWithOpenOrderDetails(arg0),
-                    () => state.CompleteWithOpenTerms(arg0),
+                    () => state.CompleteWithOpenOrderDetails(session),
+                    () => state.CompleteWithOpenTerms(session),
                     () => state.CompleteWithChangePaypal()
                 )
                 {
@@ -777,35 +777,35 @@ namespace Misalio.Storyboards
             );
         }
 
-        protected override void OrderDetails(MainStoryboardTemplate2.OrderDetailsState state, Session arg0)
+        protected override void OrderDetails(MainStoryboardTemplate2.OrderDetailsState state, Session session)
         {
             _eventTracker.TrackEvent("OrdersDetailOpened", "ItemsCount", _cart.GetTotalQuantity());
 
             View(
                 new OrderDetailsViewModel(
-                    () => state.CompleteWithClose(arg0),
+                    () => state.CompleteWithClose(session),
                     _cart,
                     _bookInfoService),
                 () => new OrderDetailsPage(_platformInfo)
             );
         }
 
-        protected override void WebCheckoutTerms(MainStoryboardTemplate2.WebCheckoutTermsState state, Session arg0)
+        protected override void WebCheckoutTerms(MainStoryboardTemplate2.WebCheckoutTermsState state, Session session)
         {
             View(
                 new WebBrowserPage2ViewModel(
                     "Terms and conditions",
                     $"https://{MisalioApi.Host}/api/page?type=TermsAndConditions&is_mobile_app=true",
-                    () => state.CompleteWithClose(arg0),
+                    () => state.CompleteWithClose(session),
                     _externalAppService
                     ),
                 () => new WebBrowserPage2(_platformInfo)
             );
         }
 
-        protected override void SaveThankYouParams(MainStoryboardTemplate2.SaveThankYouParamsState state, ThankYouParams arg0)
+        protected override void SaveThankYouParams(MainStoryboardTemplate2.SaveThankYouParamsState state, ThankYouParams thankYouParams)
         {
-            _thankYouParams = arg0;
+            _thankYouParams = thankYouParams;
             state.CompleteWithNext();
         }
 
@@ -839,7 +839,7 @@ namespace Misalio.Storyboards
             state.CompleteWithNext();
         }
 
-        protected override void NotificationReviewPage(MainStoryboardTemplate2.NotificationReviewPageState state, string arg0)
+        protected override void NotificationReviewPage(MainStoryboardTemplate2.NotificationReviewPageState state, string reviewText)
         {
             _eventTracker.TrackEvent("RateUsAppeared");
             MainPage = new ReviewPage(
@@ -880,28 +880,28 @@ namespace Misalio.Storyboards
             }
         }
 
-        protected override void ParseNotification(MainStoryboardTemplate2.ParseNotificationState state, IDictionary<string, string> arg0)
+        protected override void ParseNotification(MainStoryboardTemplate2.ParseNotificationState state, IDictionary<string, string> data)
         {
-            _ = arg0.TryGetValue("push_notification_action", out var valueRef);
+            _ = data.TryGetValue("push_notification_action", out var action);
 
-            switch (valueRef)
+            switch (action)
             {
                 default:
                     state.CompleteWithDefault();
                     break;
                 case "open_review":
-                    _ = arg0.TryGetValue("review_text", out var valueRef2);
-                    state.CompleteWithReview(valueRef2);
+                    _ = data.TryGetValue("review_text", out var reviewText);
+                    state.CompleteWithReview(reviewText);
                     break;
                 case "apply_promo":
-                    _ = arg0.TryGetValue("promo_code", out var valueRef3);
-                    _ = arg0.TryGetValue("promo_title", out var valueRef4);
-                    _ = arg0.TryGetValue("promo_body", out var valueRef5);
-                    _cfg.SharedBonusCode = valueRef3;
-                    state.CompleteWithPromoCode(new NotificationParams(valueRef4, valueRef5));
+                    _ = data.TryGetValue("promo_code", out var promoCode);
+                    _ = data.TryGetValue("promo_title", out var promoTitle);
+                    _ = data.TryGetValue("promo_body", out var promoBody);
+                    _cfg.SharedBonusCode = promoCode;
+                    state.CompleteWithPromoCode(new NotificationParams(promoTitle, promoBody));
                     break;
                 case "open_url":
-                    if (arg0.TryGetValue("url", out var url) && Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out var uri))
+                    if (data.TryGetValue("url", out var url) && Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out var uri))
                     {
                         _externalAppService.OpenBrowser(url);
                     }
