@@ -106,13 +106,13 @@ namespace Misalio.Storyboards
         void View<T>(object bindingContext, Func<T> createFunc)
             where T : Page
         {
-            if (!_pagesCache.TryGetValue(typeof(T), out var returnValue))
+            if (!_pagesCache.TryGetValue(typeof(T), out var page))
             {
-                _pagesCache[typeof(T)] = returnValue = createFunc();
+                _pagesCache[typeof(T)] = page = createFunc();
             }
 
-            _mainPageSetter(returnValue);
-            returnValue.BindingContext = bindingContext;
+            _mainPageSetter(page);
+            page.BindingContext = bindingContext;
         }
 
         #endregion
@@ -275,8 +275,7 @@ namespace Misalio.Storyboards
             {
                 try
                 {
-                    var checkoutParams = _checkoutParams;
-                    checkoutParams.Payload = await MisalioApi.ValidateUser(_checkoutParams.Session);
+                    _checkoutParams.Payload = await MisalioApi.ValidateUser(_checkoutParams.Session);
                 }
                 catch (Exception ex)
                 {
@@ -284,9 +283,9 @@ namespace Misalio.Storyboards
                 }
                 state.CompleteWithClose();
             }
-            async void OnNavigating(string arg)
+            async void OnNavigating(string url)
             {
-                if (arg.Contains("/paypal/process/identity") && Uri.TryCreate(arg, UriKind.RelativeOrAbsolute, out var argUri) && !argUri.Host.Contains("paypal"))
+                if (url.Contains("/paypal/process/identity") && Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out var uri) && !uri.Host.Contains("paypal"))
                 {
                     _cfg.Checkout_IsPaypalMethod = true;
                     await Task.Delay(1000);
@@ -314,17 +313,17 @@ namespace Misalio.Storyboards
 
         protected override async void HomePage(MainStoryboardTemplate2.HomePageState state)
         {
-            var vm = new HomePageController(_servicesContainer, _eventTracker);
-            vm.Page.Theme = _theme;
+            var controller = new HomePageController(_servicesContainer, _eventTracker);
+            controller.Page.Theme = _theme;
 
-            var carouselPage = new WidgetsHostPage()
+            var hostPage = new WidgetsHostPage()
             {
-                ContentWidget = vm.Page,
-                BackPressedCommand = vm.HardwareClose
+                ContentWidget = controller.Page,
+                BackPressedCommand = controller.HardwareClose
             };
-            MainPage = carouselPage;
-            await vm.RunAsync(state);
-            carouselPage.ContentWidget = null;
+            MainPage = hostPage;
+            await controller.RunAsync(state);
+            hostPage.ContentWidget = null;
         }
 
         protected override void SearchTab(MainStoryboardTemplate2.SearchTabState state)

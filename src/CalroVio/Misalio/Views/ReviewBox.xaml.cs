@@ -46,8 +46,8 @@ namespace Misalio.Views
             _stars = new[] { star1, star2, star3, star4, star5 };
             for (var i = 0; i < _stars.Length; ++i)
             {
-                var ii = i;
-                _stars[i].AddTapAction(() => StarTapped(ii));
+                var starIndex = i;
+                _stars[i].AddTapAction(() => StarTapped(starIndex));
             }
             notNowButton.Command = new Command(NotNowTapped);
             submitButton.Command = new Command(SubmitTapped);
