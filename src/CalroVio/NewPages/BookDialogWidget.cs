@@ -6,8 +6,8 @@ namespace CalroVio.NewPages;
 
 internal class BookDialogWidget : OverflowWidget
 {
-    public static readonly RgbaColor TextColor1 = (0, 0, 0, 204);
-    public static readonly RgbaColor TextColor2 = (0, 0, 0, 102);
+    public static readonly RgbaColor PrimaryTextColor = (0, 0, 0, 204);
+    public static readonly RgbaColor SecondaryTextColor = (0, 0, 0, 102);
 
     private readonly ImageRepository _imageRepository;
     private readonly Action<ISBN> _onConfirmBook;
@@ -41,7 +41,7 @@ internal class BookDialogWidget : OverflowWidget
 
         _title = new TextWidget
         {
-            TextColor = TextColor1,
+            TextColor = PrimaryTextColor,
             FontSize = 16,
             Ellipsize = true,
             HorizontalTextAlignment = TextAlignment.Start,
@@ -50,7 +50,7 @@ internal class BookDialogWidget : OverflowWidget
 
         _youEarn = new TextWidget
         {
-            TextColor = TextColor1,
+            TextColor = PrimaryTextColor,
             FontSize = 14,
             Font = imageRepository.OpenSans600,
             HorizontalTextAlignment = TextAlignment.Start
@@ -124,7 +124,7 @@ internal class BookDialogWidget : OverflowWidget
         var widget = new TextWidget
         {
             Text = name,
-            TextColor = TextColor2,
+            TextColor = SecondaryTextColor,
             FontSize = 14,
             HorizontalTextAlignment = TextAlignment.Start
         };
@@ -132,7 +132,7 @@ internal class BookDialogWidget : OverflowWidget
 
         value = new TextWidget
         {
-            TextColor = TextColor1,
+            TextColor = PrimaryTextColor,
             FontSize = 14,
             HorizontalTextAlignment = TextAlignment.Start
         };

@@ -21,7 +21,7 @@ class NoInternetWidget : OverflowWidget
             LayoutParams = new LayoutParams().WithSize(150, 150).WithBottom(10),
         };
 
-        var text1 = new TextWidget
+        var title = new TextWidget
         {
             Multiline = true,
             Text = "No internet\nconnection available",
@@ -31,7 +31,7 @@ class NoInternetWidget : OverflowWidget
             LayoutParams = new LayoutParams().WithSize(300, 55),
         };
 
-        var text2 = new TextWidget
+        var message = new TextWidget
         {
             Text = "Your device is not connected to the internet, please make sure your connection is working.",
             TextColor = new RgbaColor(102, 102, 102, 255), // #666666FF
@@ -53,7 +53,7 @@ class NoInternetWidget : OverflowWidget
         var dialogHolder = new VerticalStackWidget
         {
             Spacing = 20,
-            Widgets = (image, text1, text2, button),
+            Widgets = (image, title, message, button),
         };
 
         Widgets = (background, dialogHolder);
