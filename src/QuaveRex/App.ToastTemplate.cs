@@ -1,7 +1,6 @@
 using Misalio.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
 using Utils;
 
