@@ -44,14 +44,20 @@ public class AppTests
         return phone;
     }
 
-    static async Task<string> RegisterUpToStep3(Phone phone)
+    /// <summary>Registers a new user from the cart; the checkout's step 1 shows. Gives the email.</summary>
+    static async Task<string> RegisterUpToStep1(Phone phone)
     {
         var email = $"{Guid.NewGuid():N}@example.com";
-        return await Run(phone, BottomCartTab, "tap Checkout", "tap Register",
-            $"type [Enter email] {email}", $"type [Repeat email] {email}", "type [Password] secret1", "type [Repeat password] secret1", "tap Create account",
-            $"type [Repeat email] {email}", "type [Password] secret1", "type [First name] Ann", "type [Last name] Lee", "type [Address 1] 1 Main St",
-            "type [City] Springfield", "type [State] Illinois", "type [ZIP] 62701", "type [Phone] 5550100", "tap Next", "tap Next");
+        await Run(phone, BottomCartTab, "tap Checkout", "tap Register",
+            $"type [Enter email] {email}", $"type [Repeat email] {email}", "type [Password] secret1", "type [Repeat password] secret1", "tap Create account");
+        return email;
     }
+
+    static Task<string> CompleteStep1UpToStep3(Phone phone, string email) =>
+        Run(phone, $"type [Repeat email] {email}", "type [Password] secret1", "type [First name] Ann", "type [Last name] Lee", "type [Address 1] 1 Main St",
+            "type [City] Springfield", "type [State] Illinois", "type [ZIP] 62701", "type [Phone] 5550100", "tap Next", "tap Next");
+
+    static async Task<string> RegisterUpToStep3(Phone phone) => await CompleteStep1UpToStep3(phone, await RegisterUpToStep1(phone));
 
     static async Task<string> SignedUpUser()
     {
@@ -203,12 +209,16 @@ public class AppTests
         var phone = await StartAtScanner();
         await Scan(phone, Pearls, "Programming Pearls");
         await Scan(phone, CLanguage, "The C Programming Language");
-        var step3 = await RegisterUpToStep3(phone);
+        var email = await RegisterUpToStep1(phone);
+        var mistyped = await Run(phone, "type [Repeat email] ann@example.org", "tap Next");
+        await phone.CommandAsync("answer OK");
+        var step3 = await CompleteStep1UpToStep3(phone, email);
         var orderDetails = await Run(phone, "tap Order details");
         var notAccepted = await Run(phone, "back", "tap Submit");
         var thankYou = await Run(phone, "answer OK", "tap I accept", "tap Submit");
         await phone.CommandAsync("quit");
 
+        Assert.Contains("-- alert: Registration --\nThe two email addresses must match", mistyped);
         Assert.StartsWith("== CheckoutStep3Page ==", step3);
         Assert.Contains("2 books\n$20.45", step3);
         Assert.Contains("ISBN10: 0306406152\nCondition: Good\nQuantity: 1", orderDetails);
@@ -225,9 +235,12 @@ public class AppTests
         await Scan(phone, Pearls, "Programming Pearls");
         await Scan(phone, CLanguage, "The C Programming Language");
         var step3 = await RegisterUpToStep3(phone);
+        var promoUnchecked = await ServerFixture.BehindBadGateway(() => Run(phone, "back", "tap Next"));
         await phone.CommandAsync("quit");
 
         Assert.Contains("Promo WELCOME5: +$5.00\nTotal: $25.45", step3);
+        Assert.Contains("2 books\n$20.45", promoUnchecked);
+        Assert.Contains("-- alert: Checkout --\nBad Gateway", promoUnchecked);
     }
 
     [Fact]

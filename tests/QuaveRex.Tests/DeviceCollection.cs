@@ -1,4 +1,8 @@
 using Device;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 
 namespace QuaveRex.Tests;
 
@@ -13,7 +17,7 @@ public class DeviceCollection : ICollectionFixture<ServerFixture>
 
 public sealed class ServerFixture : IAsyncLifetime
 {
-    Microsoft.AspNetCore.Builder.WebApplication? _server;
+    WebApplication? _server;
 
     public async Task InitializeAsync()
     {
@@ -24,6 +28,33 @@ public sealed class ServerFixture : IAsyncLifetime
     }
 
     public Task DisposeAsync() => _server!.StopAsync();
+
+    /// <summary>Runs the action with the app pointed at a gateway whose service is down: each request gets the gateway's error page.</summary>
+    public static async Task<T> BehindBadGateway<T>(Func<Task<T>> action)
+    {
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.WebHost.UseUrls($"http://127.0.0.1:{Phone.FreePort()}");
+        builder.Logging.ClearProviders();
+        var gateway = builder.Build();
+        gateway.Run(context =>
+        {
+            context.Response.StatusCode = 502;
+            context.Response.ContentType = "text/html";
+            return context.Response.WriteAsync("<html><body><h1>502 Bad Gateway</h1></body></html>");
+        });
+        await gateway.StartAsync();
+        var server = Environment.GetEnvironmentVariable("MISALIO_API_URL");
+        Environment.SetEnvironmentVariable("MISALIO_API_URL", gateway.Urls.Single());
+        try
+        {
+            return await action();
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MISALIO_API_URL", server);
+            await gateway.StopAsync();
+        }
+    }
 
     /// <summary>A new, empty data folder for the app, as on a new install.</summary>
     public static string NewInstall()

@@ -109,12 +109,61 @@ public class ServicesTests
         Assert.False(cartPage.Loading);
     }
 
+    /// <summary>Holds each book request until the test answers it, in any order.</summary>
+    sealed class HeldBookInfoService : IBookInfoService
+    {
+        public List<TaskCompletionSource<BookDescription>> Requests { get; } = new();
+
+        public Task<BookDescription> SearchAsync(string isbn, bool firstBook) => GetBookDescriptionAsync(isbn, firstBook);
+
+        public Task<BookDescription> GetBookDescriptionAsync(string isbn13, bool firstInCart)
+        {
+            Requests.Add(new TaskCompletionSource<BookDescription>());
+            return Requests[^1].Task;
+        }
+    }
+
+    [Fact]
+    public void CartShowsThePriceAndTotalOfTheLastConditionChosenWhateverOrderTheRepliesComeIn()
+    {
+        SynchronizationContext.SetSynchronizationContext(null);
+        var book = new BookDescription
+        {
+            Title = "Programming Pearls",
+            Offers = Enum.GetValues<ConditionTypes>().Select(c => new BookOffer { Condition = c, Edition = EditionTypes.Paperback, Price = 10 - (int)c }).ToList(),
+        };
+        var cart = new Cart(new Cfg(NewStorage()));
+        cart.Add(new CartItem2("9780306406157", 1, ConditionTypes.Good, EditionTypes.Paperback, isFirstBook: true));
+        var bookInfo = new HeldBookInfoService();
+        var cartPage = new Misalio.Pages2.CartPage2ViewModel(null!, cart, bookInfo, null!, null!, null!, null!, null!, null!);
+        for (int i = 0; i < 3; i++)
+            bookInfo.Requests[i].SetResult(book);
+        var row = Assert.Single(cartPage.Items);
+
+        row.ConditionIndex = (int)ConditionTypes.LikeNew;
+        row.ConditionIndex = (int)ConditionTypes.Acceptable;
+        bookInfo.Requests[4].SetResult(book);
+        bookInfo.Requests[5].SetResult(book);
+        bookInfo.Requests[3].SetResult(book);
+        bookInfo.Requests[6].SetResult(book);
+        Assert.Equal(("$7.00", "Total: $7.00"), (row.Price, cartPage.Total));
+
+        row.ConditionIndex = (int)ConditionTypes.VeryGood;
+        bookInfo.Requests[7].SetResult(book);
+        row.ConditionIndex = (int)ConditionTypes.Good;
+        bookInfo.Requests[9].SetResult(book);
+        bookInfo.Requests[10].SetResult(book);
+        bookInfo.Requests[8].SetResult(book);
+        Assert.Equal(("$8.00", "Total: $8.00"), (row.Price, cartPage.Total));
+    }
+
     [Fact]
     public async Task SearchGivesTheServersErrorForAnUnknownIsbnAndNoInternetWhenUnreachable()
     {
         var bookInfo = new BookInfoService(new MisalioApiService(), NewStorage());
 
         Assert.Equal("ISBN 9781593279288 not found", (await bookInfo.SearchAsync("9781593279288", firstBook: true)).ErrorOrNull);
+        Assert.Equal("Bad Gateway", (await ServerFixture.BehindBadGateway(() => bookInfo.SearchAsync("9780306406157", firstBook: true))).ErrorOrNull);
 
         var server = Environment.GetEnvironmentVariable("MISALIO_API_URL");
         var closedPort = global::Device.Phone.FreePort();

@@ -67,7 +67,7 @@ namespace Misalio
             using var response = await Client.SendAsync(request);
             if (!response.IsSuccessStatusCode)
             {
-                var error = await response.Content.ReadFromJsonAsync<JsonObject>();
+                var error = response.Content.Headers.ContentType?.MediaType == "application/json" ? await response.Content.ReadFromJsonAsync<JsonObject>() : null;
                 throw new ServerException((string?)error?["error"] ?? response.ReasonPhrase ?? "Server error");
             }
             return (await response.Content.ReadFromJsonAsync<T>(Json))!;

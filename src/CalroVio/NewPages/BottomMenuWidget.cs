@@ -105,9 +105,11 @@ internal class BottomMenuWidget : OverflowWidget
         if (_cartCount == 0)
         {
             _red.Visible = false;
+            _count.Visible = false;
             return;
         }
         _red.Visible = true;
+        _count.Visible = true;
         _count.Text = _cartCount.ToString();
     }
 }

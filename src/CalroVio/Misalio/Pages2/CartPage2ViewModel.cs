@@ -59,6 +59,7 @@ class CartPage2ViewModel : DefaultBaseViewModel
     readonly IAlertService _alertService;
     readonly Action _openCheckout;
     string _total = "";
+    int _totalRequests;
     bool _deinit;
 
     public ObservableCollection<CartItemViewModel> Items { get; } = new();
@@ -109,13 +110,18 @@ class CartPage2ViewModel : DefaultBaseViewModel
 
     async Task UpdatePrice(CartItemViewModel row)
     {
-        var (price, error) = await CartUtils.GetPriceAsync2(row.Item, _bookInfoService);
-        row.Price = error ?? $"${price:0.00}";
+        var item = row.Item;
+        var (price, error) = await CartUtils.GetPriceAsync2(item, _bookInfoService);
+        if (item == row.Item)
+            row.Price = error ?? $"${price:0.00}";
     }
 
     async Task UpdateTotal()
     {
-        Total = $"Total: ${await _cart.GetTotalOffer(_bookInfoService):0.00}";
+        var request = ++_totalRequests;
+        var total = await _cart.GetTotalOffer(_bookInfoService);
+        if (request == _totalRequests)
+            Total = $"Total: ${total:0.00}";
     }
 
     internal async void Changed(CartItemViewModel row)

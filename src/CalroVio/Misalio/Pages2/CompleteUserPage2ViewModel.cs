@@ -61,6 +61,10 @@ namespace Misalio.Pages2
                 {
                     throw new Exception("Email is incorrect");
                 }
+                if (email != EmailConfirmEntry)
+                {
+                    throw new Exception("The two email addresses must match");
+                }
                 if (FirstNameEntry.IsEmpty())
                 {
                     throw new Exception("First name is required");

@@ -17,7 +17,10 @@ namespace Misalio.Storyboards
 
             var prevCts = Interlocked.Exchange(ref cts, nextCts);
             if (prevCts != null)
+            {
                 prevCts.Cancel();
+                prevCts.Dispose();
+            }
 
             return nextCts;
         }
@@ -26,7 +29,10 @@ namespace Misalio.Storyboards
         {
             var prevCts = Interlocked.Exchange(ref cts, null);
             if (prevCts != null)
+            {
                 prevCts.Cancel();
+                prevCts.Dispose();
+            }
         }
 
         protected CancellationTokenSource? cts;

@@ -99,7 +99,11 @@ class CheckoutStep3ViewModel : DefaultBaseViewModel
         }
         catch (Exception ex)
         {
+            CalroVioLoggerBuilder.Shared.Error(ex);
+            RaiseChanged(nameof(ItemsCount), nameof(Subtotal), nameof(Total));
             NoInternet = ex.IsNoInternetConnection();
+            if (!NoInternet)
+                await _alertService.DisplayAlert("Checkout", ex.ExtractMessage(), "OK");
         }
         finally
         {
