@@ -1,5 +1,5 @@
 // Stand-in for .NET for Android: Google Play services Vision (Android.Gms.Vision) and Android.Util.SparseArray.
-// Barcode detection hands the frame's luminance to ZXing.Net; text recognition (OCR) finds no text.
+// Barcode detection hands the frame's luminance to ZXing.Net; text recognition (OCR) is not operational and finds no text.
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
@@ -104,6 +104,8 @@ namespace Android.Gms.Vision
             _detectors = detectors;
         }
 
+        public override bool IsOperational => _detectors.All(detector => detector.IsOperational);
+
         public override SparseArray Detect(Frame frame)
         {
             var all = new SparseArray();
@@ -192,6 +194,8 @@ namespace Android.Gms.Vision.Texts
     public class TextRecognizer : Detector
     {
         TextRecognizer() { }
+
+        public override bool IsOperational => false;
 
         public override SparseArray Detect(Frame frame) => new();
 

@@ -41,6 +41,19 @@ public class CameraViewTests
     }
 
     [Fact]
+    public async Task ViewIsOperationalWhenTheDetectorsOfItsModeAre()
+    {
+        var operational = await Looper.MainLooper.RunAsync(() =>
+        {
+            var view = new CameraScannerView(new Context());
+            return new[] { CameraScannerViewMode.BarcodeOnly, CameraScannerViewMode.TextOnly, CameraScannerViewMode.BarcodeAndText }
+                .Select(mode => { view.SetScanMode(mode); return view.IsOperational; }).ToArray();
+        });
+
+        Assert.Equal([true, false, false], operational);
+    }
+
+    [Fact]
     public async Task ModeNoneRaisesFramesWithoutDetection()
     {
         Android.Hardware.Camera.Picture = Pictures.Ean13("9780306406157");
