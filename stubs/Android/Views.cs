@@ -32,14 +32,25 @@ namespace Android.Views
 
         public bool Clickable { get; set; }
 
-        public event EventHandler? Click;
+        EventHandler? _click;
+
+        /// <summary>A handler of taps makes the view clickable, as Android's click listener does.</summary>
+        public event EventHandler? Click
+        {
+            add
+            {
+                _click += value;
+                Clickable = true;
+            }
+            remove => _click -= value;
+        }
 
         /// <summary>A tap on the view: raises <see cref="Click"/> when the view is clickable.</summary>
         public bool PerformClick()
         {
             if (!Clickable)
                 return false;
-            Click?.Invoke(this, EventArgs.Empty);
+            _click?.Invoke(this, EventArgs.Empty);
             return true;
         }
 

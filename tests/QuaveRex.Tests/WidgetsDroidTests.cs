@@ -60,6 +60,7 @@ public class WidgetsDroidTests
         var view = Show(new OverflowWidget { Widgets = [input, button] });
 
         var buttonView = Descendants(view).OfType<Button>().Single();
+        Assert.Equal([buttonView], Descendants(view).Where(v => v.Clickable));
         Assert.Equal("Add to cart", buttonView.Text);
         Assert.Equal((0, 592, 360, 48), (buttonView.Left, buttonView.Top, buttonView.Width, buttonView.Height));
         buttonView.PerformClick();

@@ -14,9 +14,9 @@ namespace Widgets.Droid
         public static void BasicSubscriptions(this AWidget widget, IWidgetView view, ViewFactory factory, CompositeDisposable disposables)
         {
             var androidView = view.AndroidView;
-            androidView.Clickable = widget is ButtonWidget || widget.Gestures.Count > 0;
             void OnClick(object? sender, EventArgs e) => widget.Tap();
             androidView.Click += OnClick;
+            androidView.Clickable = widget is ButtonWidget || widget.Gestures.Count > 0;
             disposables.Add(new Unsubscriber(() => androidView.Click -= OnClick));
             widget.OnChanged(() =>
             {
