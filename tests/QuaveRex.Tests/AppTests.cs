@@ -81,6 +81,7 @@ public class AppTests
 
         Assert.StartsWith("== WidgetsHostPage ==", screen);
         Assert.Contains("(camera)", screen);
+        Assert.Empty(Directory.GetFiles(Path.Combine(install, "cache"), "font-*"));
     }
 
     [Fact]

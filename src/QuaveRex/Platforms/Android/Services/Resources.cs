@@ -60,7 +60,14 @@ namespace AK.Droid
             var path = System.IO.Path.Combine(Android.App.Application.Context.CacheDir.AbsolutePath, $"font-{Guid.NewGuid():N}.ttf");
             using (var file = File.Create(path))
                 stream.CopyTo(file);
-            return new TypefaceFont(Typeface.CreateFromFile(path));
+            try
+            {
+                return new TypefaceFont(Typeface.CreateFromFile(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         public IImage? FromStream(Stream stream) =>
